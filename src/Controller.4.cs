@@ -153,7 +153,7 @@ namespace Pelsarix.Controller
 				Item[] aryItem = NewItemList(1);
 				// The pointer flag only selects which item type is requested; the same sTag text
 				// is sent either way and is read as a pointer name when the flag is true.
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointer32int : Item.eItemTypes.tag32int);
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger32 : Item.eItemTypes.integer32);
 				// Unlike the device item reads, the error from ReadGroupItems is returned as is,
 				// so callers can tell its individual fault codes apart instead of seeing only
 				// CommunicationFault.
@@ -189,7 +189,7 @@ namespace Pelsarix.Controller
 			{
 				i64Variable = 0;
 				Item[] aryItem = NewItemList(1);
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointer64int : Item.eItemTypes.tag64int);
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger64 : Item.eItemTypes.integer64);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
 				{
@@ -220,7 +220,7 @@ namespace Pelsarix.Controller
 			{
 				f32Variable = (float)0.0;
 				Item[] aryItem = NewItemList(1);
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointer32float : Item.eItemTypes.tag32float);
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pfloat32 : Item.eItemTypes.float32);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
 				{
@@ -253,7 +253,7 @@ namespace Pelsarix.Controller
 				Item[] aryItem = NewItemList(1);
 				// Up timers are read as a float in the xx.yy form noted above, the same way as a
 				// plain float variable but with the up timer item type.
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerUpTime : Item.eItemTypes.tagUpTime);
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.puptimer : Item.eItemTypes.uptimer);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
 				{
@@ -285,7 +285,7 @@ namespace Pelsarix.Controller
 				f32Variable = (float)0.0;
 				Item[] aryItem = NewItemList(1);
 				// Down timers use the same float form as up timers; only the item type differs.
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerDownTime : Item.eItemTypes.tagDownTime);
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pdowntimer : Item.eItemTypes.downtimer);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
 				{
@@ -316,7 +316,7 @@ namespace Pelsarix.Controller
 			{
 				sVariable = "";
 				Item[] aryItem = NewItemList(1);
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerString : Item.eItemTypes.tagString);
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pstringvariable : Item.eItemTypes.stringvariable);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
 				{
@@ -349,9 +349,9 @@ namespace Pelsarix.Controller
 				// checked before it is used.
 				byaryVariable = null;
 				Item[] aryItem = NewItemList(1);
-				// This requests the same item types as ReadStringVariable; only the form of the
-				// returned data differs, raw bytes instead of a decoded string.
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerString : Item.eItemTypes.tagString);
+				// This requests the binary string item types, whose data ReadGroupItems keeps as
+				// raw bytes instead of a decoded string.
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pstringvariablebinary : Item.eItemTypes.stringvariablebinary);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, 1);
 				if (eResponse != ErrorResponse.Success)
 				{
@@ -396,7 +396,7 @@ namespace Pelsarix.Controller
 				// so a start of 2 with a quantity of 3 asks for indexes 2, 3 and 4. Neither is
 				// checked here; the device decides whether the range is valid and reports it
 				// through bSuccess.
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerTable32Int : Item.eItemTypes.tagTable32Int,
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger32table : Item.eItemTypes.integer32table,
 										i32StartIndex, i32Quantity);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				// This unbraced if guards only the return below it; the item check that follows
@@ -432,7 +432,7 @@ namespace Pelsarix.Controller
 			{
 				i64aryTable = null;
 				Item[] aryItem = NewItemList(1);
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerTable64Int : Item.eItemTypes.tagTable64Int,
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger64table : Item.eItemTypes.integer64table,
 										i32StartIndex, i32Quantity);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
@@ -468,7 +468,7 @@ namespace Pelsarix.Controller
 			{
 				f32aryTable = null;
 				Item[] aryItem = NewItemList(1);
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerTable32Float : Item.eItemTypes.tagTable32Float,
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pfloat32table : Item.eItemTypes.float32table,
 										i32StartIndex, i32Quantity);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
@@ -502,7 +502,7 @@ namespace Pelsarix.Controller
 			{
 				saryTable = null;
 				Item[] aryItem = NewItemList(1);
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerTableString : Item.eItemTypes.tagTableString,
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pstringtable : Item.eItemTypes.stringtable,
 										i32StartIndex, i32Quantity);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
@@ -536,9 +536,9 @@ namespace Pelsarix.Controller
 			{
 				by2daryTable = null;
 				Item[] aryItem = NewItemList(1);
-				// The string table item types are shared with ReadStringTable; this overload
-				// returns each entry's raw bytes, indexed first by table entry and then by byte.
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerTableString : Item.eItemTypes.tagTableString,
+				// The binary string table item types return each entry's raw bytes, indexed first
+				// by table entry and then by byte.
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pstringtablebinary : Item.eItemTypes.stringtablebinary,
 										i32StartIndex, i32Quantity);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
@@ -569,7 +569,7 @@ namespace Pelsarix.Controller
 				// stopped chart from a failed read without checking the returned code.
 				eStatus = eChartStatus.Stopped;
 				Item[] aryItem = NewItemList(1);
-				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.aliaspointerChart : Item.eItemTypes.tagChart);
+				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pchart : Item.eItemTypes.chart);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
 				if (eResponse != ErrorResponse.Success)
 				{

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Concurrent;
 using System.Net.Sockets;
-using Pelsarix.Util;
 using System.Net.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
@@ -77,9 +76,9 @@ namespace Pelsarix.Controller
                 // The pointer flag only chooses the item type. The same type is then used both to
                 // add the tag extension and as the item's type, so the two always agree.
                 if (bTagIsPointer)
-                    eType = Item.eItemTypes.put64bitintegertagpointer;
+                    eType = Item.eItemTypes.pinteger64;
                 else
-                    eType = Item.eItemTypes.put64bitintegertag;
+                    eType = Item.eItemTypes.integer64;
                 Item[] aryItems = NewItemList(1);
                 aryItems[0].Reset();
                 // The caller's string is not changed; the tag sent is a new value with the
@@ -119,9 +118,9 @@ namespace Pelsarix.Controller
             {
                 Item.eItemTypes eType;
                 if (bTagIsPointer)
-                    eType = Item.eItemTypes.put64bitintegertabletagpointer;
+                    eType = Item.eItemTypes.pinteger64table;
                 else
-                    eType = Item.eItemTypes.put64bitintegertabletag;
+                    eType = Item.eItemTypes.integer64table;
                 Item[] aryItems = NewItemList(1);
                 aryItems[0].Reset();
                 aryItems[0].sTag = Item.AddTagExtension(sTag, eType);
@@ -185,7 +184,7 @@ namespace Pelsarix.Controller
                 // Unlike the other writers, the tag extension here comes from the chart-control
                 // tag types, while the item type stays the requested action. This means one
                 // extension covers all four actions of each form.
-                aryItems[0].sTag = Item.AddTagExtension(sTag, bIsPointer ? Item.eItemTypes.chartcontroltagpointer : Item.eItemTypes.chartcontroltag);
+                aryItems[0].sTag = Item.AddTagExtension(sTag, bIsPointer ? Item.eItemTypes.pchart : Item.eItemTypes.chart);
                 // No data array is attached; the action itself is carried by the item type.
                 aryItems[0].eType = eType;
                 int i32Errors;
@@ -217,9 +216,9 @@ namespace Pelsarix.Controller
             {
                 Item.eItemTypes eType;
                 if (bTagIsPointer)
-                    eType = Item.eItemTypes.putstringtagpointer;
+                    eType = Item.eItemTypes.pstringvariable;
                 else
-                    eType = Item.eItemTypes.putstringtag;
+                    eType = Item.eItemTypes.stringvariable;
                 Item[] aryItems = NewItemList(1);
                 aryItems[0].Reset();
                 aryItems[0].sTag = Item.AddTagExtension(sTag, eType);
@@ -253,9 +252,9 @@ namespace Pelsarix.Controller
             {
                 Item.eItemTypes eType;
                 if (bTagIsPointer)
-                    eType = Item.eItemTypes.putstringbinarytagpointer;
+                    eType = Item.eItemTypes.pstringvariablebinary;
                 else
-                    eType = Item.eItemTypes.putstringbinarytag;
+                    eType = Item.eItemTypes.stringvariablebinary;
                 Item[] aryItems = NewItemList(1);
                 aryItems[0].Reset();
                 aryItems[0].sTag = Item.AddTagExtension(sTag, eType);
@@ -294,9 +293,9 @@ namespace Pelsarix.Controller
             {
                 Item.eItemTypes eType;
                 if (bTagIsPointer)
-                    eType = Item.eItemTypes.putstringtabletagpointer;
+                    eType = Item.eItemTypes.pstringtable;
                 else
-                    eType = Item.eItemTypes.putstringtabletag;
+                    eType = Item.eItemTypes.stringtable;
                 Item[] aryItems = NewItemList(1);
                 aryItems[0].Reset();
                 aryItems[0].sTag = Item.AddTagExtension(sTag, eType);
@@ -338,9 +337,9 @@ namespace Pelsarix.Controller
             {
                 Item.eItemTypes eType;
                 if (bTagIsPointer)
-                    eType = Item.eItemTypes.putstringbinarytabletagpointer;
+                    eType = Item.eItemTypes.pstringtablebinary;
                 else
-                    eType = Item.eItemTypes.putstringbinarytabletag;
+                    eType = Item.eItemTypes.stringtablebinary;
                 Item[] aryItems = NewItemList(1);
                 aryItems[0].Reset();
                 aryItems[0].sTag = Item.AddTagExtension(sTag, eType);

@@ -943,14 +943,6 @@ namespace Pelsarix.Controller
         // %%%%%
         #region TX.OBJS support
         // ***** DEFINE VISIBLE
-        public enum FastDataAccessEnumerations
-        {
-            NotSet,
-            Auto,
-            TxObjsApi,
-            TxTemp2Api
-        };
-
 
         // ************************************************************
         internal const int i32constInvalidTableIndex        = -12;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Net.NetworkInformation;
 
@@ -159,14 +160,10 @@ namespace Pelsarix.Controller
                                 LogErrorInformation("ReadSingleItems(); Power-Up-Clear command did not reply with a response (timed out).");
                                 return ErrorResponse.CommunicationFault;
                             }
-                            // A zero result leaves the flags as cleared at the start; only a
-                            // nonzero code is recorded here.
-                            if (i16Result != 0)
-                            {
-                                // The code is stored negated and computed as int, so a result of
-                                // -3 records 3. short.MinValue becomes 32768 without overflow.
-                                Items[i].SetFlags(false, -i16Result);
-                            }
+                            // A zero result marks the item successful; a nonzero code is
+                            // recorded negated, computed as int, so a result of -3 records 3.
+                            // short.MinValue becomes 32768 without overflow.
+                            Items[i].SetFlags(i16Result == 0, -i16Result);
                             break;
                         case Item.eItemTypes.firmwareversion:
                         case Item.eItemTypes.partnumber:
@@ -308,11 +305,12 @@ namespace Pelsarix.Controller
                                 LogErrorInformation("ReadSingleItems(); " + Items[i].GetItemType().ToString() + " experienced a timeout or socket error.");
                                 return ErrorResponse.CommunicationFault;
                             }
-                            // For object info, a nonzero result ends the whole batch with
-                            // CommunicationFault instead of flagging this item.
+                            // For object info, a nonzero result (no such object) flags this
+                            // item and the batch goes on.
                             if (i16Result != 0)
                             {
-                                return ErrorResponse.CommunicationFault;
+                                Items[i].SetFlags(false, -i16Result);
+                                continue;
                             }
                             if (!GetValue(out i32Info0, eReceiveCountedMode.StripSize))
                             {
@@ -490,6 +488,199 @@ namespace Pelsarix.Controller
         }
 
         /// <summary>
+        /// Writes each item with its own command lines while holding objLock for the whole batch;
+        /// every line is answered by one int16 status. A table sends one line per element. Success
+        /// means every exchange completed; per-item outcome is in each item's flags, with
+        /// controller error codes stored negated and counted in i32Errors.
+        /// </summary>
+        internal ErrorResponse WriteSingleItems(Item[] Items, int i32ItemListStartIndex, int i32NumberOfItemsToWrite, out int i32Errors)
+        {
+            i32Errors = 0;
+
+            // Rejected before taking the lock; nothing is sent.
+            if (Items == null)
+            {
+                LogErrorInformation("WriteSingleItems(); User offered a null list");
+                return ErrorResponse.ArgumentFault;
+            }
+
+            lock (objLock)
+            {
+                if (Items.Length < (i32ItemListStartIndex + i32NumberOfItemsToWrite))
+                {
+                    LogErrorInformation("WriteSingleItems(); User offered a list of length " + Items.Length.ToString() + " with a start index of " + i32ItemListStartIndex.ToString() + " and the number of items as " + i32NumberOfItemsToWrite.ToString());
+                    return ErrorResponse.ArgumentFault;
+                }
+
+                for (int i = 0; i < i32NumberOfItemsToWrite; i++)
+                {
+                    Items[i + i32ItemListStartIndex].SetFlags(false, 0);
+                }
+
+                for (int i = i32ItemListStartIndex; i < i32ItemListStartIndex + i32NumberOfItemsToWrite; i++)
+                {
+                    List<byte[]> listCommands = new List<byte[]>();
+                    Item.VariantData objData = (Items[i].aryVariantReadWriteData == null) ? null : Items[i].aryVariantReadWriteData[0];
+                    string sTag = Items[i].GetTag();
+                    int i32Start = Items[i].GetStartIndex();
+
+                    //Command: the words are the ones WriteDataToInitTxtFile writes; table elements
+                    // are taken from index 0 of the array for the controller's start index onward.
+                    switch (Items[i].GetItemType())
+                    {
+                        case Item.eItemTypes.integer32:
+                        case Item.eItemTypes.pinteger32:
+                            listCommands.Add(BuildWriteCommand(objData.i32.ToString(globalControllerNumberFormat) + " " + sTag + " @!", null));
+                            break;
+                        case Item.eItemTypes.integer64:
+                        case Item.eItemTypes.pinteger64:
+                            listCommands.Add(BuildWriteCommand(objData.i64.ToString(globalControllerNumberFormat) + ".. " + sTag + " @!", null));
+                            break;
+                        case Item.eItemTypes.float32:
+                        case Item.eItemTypes.pfloat32:
+                        case Item.eItemTypes.uptimer:
+                        case Item.eItemTypes.puptimer:
+                        case Item.eItemTypes.downtimer:
+                        case Item.eItemTypes.pdowntimer:
+                            listCommands.Add(BuildWriteCommand(objData.f32.ToString("e8", globalControllerNumberFormat) + " " + sTag + " @!", null));
+                            break;
+                        case Item.eItemTypes.stringvariable:
+                        case Item.eItemTypes.pstringvariable:
+                            listCommands.Add(BuildWriteCommand(sTag + " $INN\r" + objData.s, null));
+                            break;
+                        case Item.eItemTypes.stringvariablebinary:
+                        case Item.eItemTypes.pstringvariablebinary:
+                            listCommands.Add(BuildWriteCommand(sTag + " $#IN", objData.by2daryBinaryStrings[0]));
+                            break;
+                        case Item.eItemTypes.integer32table:
+                        case Item.eItemTypes.pinteger32table:
+                            for (int j = 0; j < Items[i].GetNumberofElements(); j++)
+                                listCommands.Add(BuildWriteCommand(objData.i32ary[j].ToString(globalControllerNumberFormat) + " " + (i32Start + j).ToString(globalControllerNumberFormat) + " " + sTag + " TABLE!", null));
+                            break;
+                        case Item.eItemTypes.integer64table:
+                        case Item.eItemTypes.pinteger64table:
+                            for (int j = 0; j < Items[i].GetNumberofElements(); j++)
+                                listCommands.Add(BuildWriteCommand(objData.i64ary[j].ToString(globalControllerNumberFormat) + ".. " + (i32Start + j).ToString(globalControllerNumberFormat) + " " + sTag + " 2TABLE!", null));
+                            break;
+                        case Item.eItemTypes.float32table:
+                        case Item.eItemTypes.pfloat32table:
+                            for (int j = 0; j < Items[i].GetNumberofElements(); j++)
+                                listCommands.Add(BuildWriteCommand(objData.f32ary[j].ToString("e8", globalControllerNumberFormat) + " " + (i32Start + j).ToString(globalControllerNumberFormat) + " " + sTag + " TABLE!", null));
+                            break;
+                        case Item.eItemTypes.stringtable:
+                        case Item.eItemTypes.pstringtable:
+                            for (int j = 0; j < Items[i].GetNumberofElements(); j++)
+                                listCommands.Add(BuildWriteCommand((i32Start + j).ToString(globalControllerNumberFormat) + " " + sTag + " $TABLE@ $INN\r" + objData.sary[j], null));
+                            break;
+                        case Item.eItemTypes.stringtablebinary:
+                        case Item.eItemTypes.pstringtablebinary:
+                            for (int j = 0; j < Items[i].GetNumberofElements(); j++)
+                                listCommands.Add(BuildWriteCommand((i32Start + j).ToString(globalControllerNumberFormat) + " " + sTag + " $TABLE@ $#IN", objData.by2daryBinaryStrings[j]));
+                            break;
+                        case Item.eItemTypes.startchart:
+                        case Item.eItemTypes.pstartchart:
+                            listCommands.Add(BuildWriteCommand(sTag + " START.CHART", null));
+                            break;
+                        case Item.eItemTypes.stopchart:
+                        case Item.eItemTypes.pstopchart:
+                            listCommands.Add(BuildWriteCommand(sTag + " STOP.CHART", null));
+                            break;
+                        case Item.eItemTypes.suspendchart:
+                        case Item.eItemTypes.psuspendchart:
+                            listCommands.Add(BuildWriteCommand(sTag + " SUSPEND.CHART", null));
+                            break;
+                        case Item.eItemTypes.continuechart:
+                        case Item.eItemTypes.pcontinuechart:
+                            listCommands.Add(BuildWriteCommand(sTag + " CONTINUE.CHART", null));
+                            break;
+                        case Item.eItemTypes.apoint:
+                        case Item.eItemTypes.papoint:
+                            listCommands.Add(BuildWriteCommand(objData.f32.ToString("e8", globalControllerNumberFormat) + " " + sTag + " EU!", null));
+                            break;
+                        case Item.eItemTypes.dpoint:
+                        case Item.eItemTypes.pdpoint:
+                            listCommands.Add(BuildWriteCommand((objData.b ? "1" : "0") + " " + sTag + " STATE!", null));
+                            break;
+                        case Item.eItemTypes.writedatetimefromuserdata:
+                        case Item.eItemTypes.writedatetimefromlocalpctime:
+                            // Year, month, day, hour, minute and second, in that order.
+                            DateTime dtNow = DateTime.Now;
+                            int[] i32aryDateTime = (Items[i].GetItemType() == Item.eItemTypes.writedatetimefromuserdata) ? objData.i32ary : new int[] { dtNow.Year, dtNow.Month, dtNow.Day, dtNow.Hour, dtNow.Minute, dtNow.Second };
+                            listCommands.Add(BuildWriteCommand(string.Join(" ", Array.ConvertAll(i32aryDateTime, i32Part => i32Part.ToString(globalControllerNumberFormat))) + " SET.DATETIME", null));
+                            break;
+                        case Item.eItemTypes.startstrategy:
+                            listCommands.Add(BuildWriteCommand("START.STRATEGY", null));
+                            break;
+                        case Item.eItemTypes.stopstrategy:
+                            listCommands.Add(BuildWriteCommand("STOP.STRATEGY", null));
+                            break;
+                        case Item.eItemTypes.clearallmessages:
+                            listCommands.Add(BuildWriteCommand("CLEAR.MESSAGES", null));
+                            break;
+                        // An unknown type stops the batch before its command is sent. Items
+                        // already written keep their results, and later ones stay cleared.
+                        default:
+                            LogErrorInformation("Invalid single value write type encountered at index " + i.ToString() + " type " + Items[i].GetItemType().ToString());
+                            return ErrorResponse.ItemFault;
+                    }
+
+                    //Response: one status per line; the first refused line ends the item.
+                    short i16Result = 0;
+                    foreach (byte[] byaryCommandLine in listCommands)
+                    {
+                        ResetCommandBuffer();
+                        ResetResponseBuffer();
+                        if (!AppendBytesToCommand(byaryCommandLine, byaryCommandLine.Length))
+                        {
+                            LogErrorInformation("WriteSingleItems(); The command for item " + i.ToString() + " does not fit in the command buffer.");
+                            return ErrorResponse.ItemFault;
+                        }
+                        TransmitCommand();
+                        if (!GetValue(out i16Result, eReceiveCountedMode.StripSize))
+                        {
+                            LogErrorInformation("WriteSingleItems(); " + Items[i].GetItemType().ToString() + " failed without a response.");
+                            return ErrorResponse.CommunicationFault;
+                        }
+                        if (i16Result != 0)
+                        {
+                            break;
+                        }
+                    }
+                    if (i16Result != 0)
+                    {
+                        Items[i].SetFlags(false, -i16Result);
+                        i32Errors++;
+                    }
+                    else
+                    {
+                        Items[i].SetFlags(true, 0);
+                    }
+                }
+            }
+            // Success refers to the exchanges only; callers must check each item's flags.
+            return ErrorResponse.Success;
+        }
+
+        /// <summary>
+        /// One command line ending in CR. With raw bytes, the line is followed by their 4-byte
+        /// reversed length and the bytes themselves, as ReadObjectAttributeBitmask sends a name.
+        /// </summary>
+        internal static byte[] BuildWriteCommand(string sCommand, byte[] byaryRaw)
+        {
+            byte[] byaryLine = Encoding.ASCII.GetBytes(sCommand + "\r");
+            if (byaryRaw == null)
+            {
+                return byaryLine;
+            }
+            byte[] byaryCommandLine = new byte[byaryLine.Length + 4 + byaryRaw.Length];
+            Array.Copy(byaryLine, byaryCommandLine, byaryLine.Length);
+            int i32ElementIndex = byaryLine.Length;
+            Endian.FromValue(byaryRaw.Length, Endian.eByteOrdering.Internal, Endian.eByteOrdering.Reverse, ref byaryCommandLine, ref i32ElementIndex);
+            Array.Copy(byaryRaw, 0, byaryCommandLine, i32ElementIndex, byaryRaw.Length);
+            return byaryCommandLine;
+        }
+
+        /// <summary>
         /// Wraps a single item in a one-element list and sends it through WriteSingleItems.
         /// CommunicationFault means the exchange failed; ItemFault means it completed but the item
         /// was not accepted.
@@ -592,7 +783,7 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.analogpointattributespointer : Item.eItemTypes.analogpointattributes;
+                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.papoint : Item.eItemTypes.apoint;
                 // Only the eu attribute is accepted. Any other returns ArgumentFault before a list
                 // is built or anything is sent.
                 if (eAnalogAttribute != Item.eAnalogPointAttributes.eu)
@@ -636,7 +827,7 @@ namespace Pelsarix.Controller
                 {
                     return ErrorResponse.ArgumentFault;
                 }
-                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.discretepointattributespointer : Item.eItemTypes.discretepointattributes;
+                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.pdpoint : Item.eItemTypes.dpoint;
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].sTag = Item.AddTagExtension(sTag, theType);
@@ -660,7 +851,7 @@ namespace Pelsarix.Controller
 
         public ErrorResponse WriteUpTimerVariable(string sTag, bool bTagIsPointer, float f32Value)
         {
-            Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.uptimervariablepointer : Item.eItemTypes.uptimervariable;
+            Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.puptimer : Item.eItemTypes.uptimer;
             Item[] Items = NewItemList(1);
             Items[0].Reset();
             Items[0].sTag = Item.AddTagExtension(sTag, theType);
@@ -683,7 +874,7 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.downtimervariablepointer : Item.eItemTypes.downtimervariable;
+                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.pdowntimer : Item.eItemTypes.downtimer;
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].sTag = Item.AddTagExtension(sTag, theType);
@@ -707,7 +898,7 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.float32variablepointer : Item.eItemTypes.float32variable;
+                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.pfloat32 : Item.eItemTypes.float32;
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].sTag = Item.AddTagExtension(sTag, theType);
@@ -735,7 +926,7 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.float32tablepointer : Item.eItemTypes.float32table;
+                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.pfloat32table : Item.eItemTypes.float32table;
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].sTag = Item.AddTagExtension(sTag, theType);
@@ -765,7 +956,7 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.int32variablepointer : Item.eItemTypes.int32variable;
+                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.pinteger32 : Item.eItemTypes.integer32;
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].sTag = Item.AddTagExtension(sTag, theType);
@@ -793,7 +984,7 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.int32tablepointer : Item.eItemTypes.int32table;
+                Item.eItemTypes theType = bTagIsPointer ? Item.eItemTypes.pinteger32table : Item.eItemTypes.integer32table;
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].sTag = Item.AddTagExtension(sTag, theType);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Text;
-using Pelsarix.Common;
 using System.Net.Sockets;
 using System.Threading;
 using System.IO;
@@ -572,8 +571,8 @@ namespace Pelsarix.Controller
                     }
                     catch (Exception exConnect)
                     {
-                        SocketException SocketExceptionObj = new SocketException();
-                        if (SocketExceptionObj.ErrorCode != 10035)  //WSAEWOULDBLOCK ERROR, NORMAL IF CALLED FROM NON-BLOCKING
+                        SocketException SocketExceptionObj = exConnect as SocketException;
+                        if (SocketExceptionObj == null || SocketExceptionObj.SocketErrorCode != SocketError.WouldBlock)  //WSAEWOULDBLOCK ERROR, NORMAL IF CALLED FROM NON-BLOCKING
                         {
                             Thread.Sleep(i32WriteBufferPadding);
                             strError = exConnect.ToString();
@@ -667,8 +666,8 @@ namespace Pelsarix.Controller
                     }
                     catch (Exception exConnect)
                     {
-                        SocketException SocketExceptionObj = new SocketException();
-                        if (SocketExceptionObj.ErrorCode != 10035)  //WSAEWOULDBLOCK ERROR, NORMAL IF CALLED FROM NON-BLOCKING
+                        SocketException SocketExceptionObj = exConnect as SocketException;
+                        if (SocketExceptionObj == null || SocketExceptionObj.SocketErrorCode != SocketError.WouldBlock)  //WSAEWOULDBLOCK ERROR, NORMAL IF CALLED FROM NON-BLOCKING
                         {
                             strError = exConnect.ToString();
                             return -1;

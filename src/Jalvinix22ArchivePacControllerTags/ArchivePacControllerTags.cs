@@ -790,19 +790,21 @@ namespace Jalvinix22ArchivePacControllerTags
             for (int i32ManifestIndex = 0; i32ManifestIndex < objManifest.dictManifest.Count; i32ManifestIndex++)
             {
                 Pelsarix.Controller.Controller.Item.eItemTypes eItemType = objManifest.dictManifest[i32ManifestIndex].eType;
+                // a manifest read from a file holds bare names; init.txt needs the prefixed ones
+                string sPrefixedTag = AppendTagPrefix(StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), eItemType);
 
                 switch (eItemType)
                 {
                     case Pelsarix.Controller.Controller.Item.eItemTypes.integer32:
-                        swInitTxtFile.WriteLine( "{0} {1} @!", objManifest.dictManifest[i32ManifestIndex].objData.i32.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].sTag);
+                        swInitTxtFile.WriteLine( "{0} {1} @!", objManifest.dictManifest[i32ManifestIndex].objData.i32.ToString(objNumberFormatInfoReal), sPrefixedTag);
                         break;
 
                     case Pelsarix.Controller.Controller.Item.eItemTypes.integer64:
-                        swInitTxtFile.WriteLine("{0}.. {1} @!", objManifest.dictManifest[i32ManifestIndex].objData.i64.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].sTag);
+                        swInitTxtFile.WriteLine("{0}.. {1} @!", objManifest.dictManifest[i32ManifestIndex].objData.i64.ToString(objNumberFormatInfoReal), sPrefixedTag);
                         break;
 
                     case Pelsarix.Controller.Controller.Item.eItemTypes.float32:
-                        swInitTxtFile.WriteLine("{0} {1} @!", objManifest.dictManifest[i32ManifestIndex].objData.f32.ToString("e8", objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].sTag);
+                        swInitTxtFile.WriteLine("{0} {1} @!", objManifest.dictManifest[i32ManifestIndex].objData.f32.ToString("e8", objNumberFormatInfoReal), sPrefixedTag);
                         break;
 
                     case Pelsarix.Controller.Controller.Item.eItemTypes.stringvariablebinary:
@@ -811,7 +813,7 @@ namespace Jalvinix22ArchivePacControllerTags
                         if( IsByteArrayPrintableJalvinixScript(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[0] ) ) 
                         {
                             string stemp = objAsciiEnc.GetString(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[0]);
-                            swInitTxtFile.WriteLine("{0} $INN", objManifest.dictManifest[i32ManifestIndex].sTag);
+                            swInitTxtFile.WriteLine("{0} $INN", sPrefixedTag);
                             swInitTxtFile.WriteLine(stemp);
                         }
                         else
@@ -824,7 +826,7 @@ namespace Jalvinix22ArchivePacControllerTags
   
                         for (int i32ArrayIndex = 0; i32ArrayIndex < objManifest.dictManifest[i32ManifestIndex].i32TableLength; i32ArrayIndex++)
                         {
-                            swInitTxtFile.WriteLine("{0} {1} {2} TABLE!", objManifest.dictManifest[i32ManifestIndex].objData.i32ary[i32ArrayIndex].ToString(objNumberFormatInfoReal), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].sTag);
+                            swInitTxtFile.WriteLine("{0} {1} {2} TABLE!", objManifest.dictManifest[i32ManifestIndex].objData.i32ary[i32ArrayIndex].ToString(objNumberFormatInfoReal), i32ArrayIndex.ToString(objNumberFormatInfoReal), sPrefixedTag);
                         }
 
                         break;
@@ -833,7 +835,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                         for (int i32ArrayIndex = 0; i32ArrayIndex < objManifest.dictManifest[i32ManifestIndex].i32TableLength; i32ArrayIndex++)
                         {
-                            swInitTxtFile.WriteLine("{0}.. {1} {2} 2TABLE!", objManifest.dictManifest[i32ManifestIndex].objData.i64ary[i32ArrayIndex].ToString(objNumberFormatInfoReal), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].sTag);
+                            swInitTxtFile.WriteLine("{0}.. {1} {2} 2TABLE!", objManifest.dictManifest[i32ManifestIndex].objData.i64ary[i32ArrayIndex].ToString(objNumberFormatInfoReal), i32ArrayIndex.ToString(objNumberFormatInfoReal), sPrefixedTag);
                         }
 
                         break;
@@ -842,7 +844,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                         for (int i32ArrayIndex = 0; i32ArrayIndex < objManifest.dictManifest[i32ManifestIndex].i32TableLength; i32ArrayIndex++)
                         {
-                            swInitTxtFile.WriteLine("{0} {1} {2} TABLE!", objManifest.dictManifest[i32ManifestIndex].objData.f32ary[i32ArrayIndex].ToString("e8", objNumberFormatInfoReal), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].sTag);
+                            swInitTxtFile.WriteLine("{0} {1} {2} TABLE!", objManifest.dictManifest[i32ManifestIndex].objData.f32ary[i32ArrayIndex].ToString("e8", objNumberFormatInfoReal), i32ArrayIndex.ToString(objNumberFormatInfoReal), sPrefixedTag);
                         }
 
                         break;
@@ -853,7 +855,7 @@ namespace Jalvinix22ArchivePacControllerTags
                             if (IsByteArrayPrintableJalvinixScript(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[i32ArrayIndex]))
                             {
                                 string stemp = objAsciiEnc.GetString(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[i32ArrayIndex]);
-                                swInitTxtFile.WriteLine("{0} {1} $TABLE@ $INN", i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].sTag);
+                                swInitTxtFile.WriteLine("{0} {1} $TABLE@ $INN", i32ArrayIndex.ToString(objNumberFormatInfoReal), sPrefixedTag);
                                 swInitTxtFile.WriteLine(stemp);
                             }
                             else
