@@ -139,6 +139,12 @@ namespace Pelsarix.Controller.Tests
                                      "Tag Longs type integer64table controller table is longer than the manifest.",
                                      "Tag Names Type stringtablebinary controller string width is wider than the manifest.",
                                      "There were tag changes in the target controller." }, saryMessages);
+
+                // A verified file manifest reads the controller's values, tables whole.
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.ReadManifestDataFromController("127.0.0.1", objStandIn.i32Port, 2000));
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.WriteDataToOptoscript(PathOf("script.txt")));
+                Assert.Contains("Ints[0] = 1;", File.ReadAllLines(PathOf("script.txt")));
+                Assert.Contains("Names[1] = \"beta\";", File.ReadAllLines(PathOf("script.txt")));
             }
         }
 

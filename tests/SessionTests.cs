@@ -29,7 +29,8 @@ namespace Pelsarix.Controller.Tests
                 objController.CloseSession();
                 Assert.Equal(ErrorResponse.Success, objController.OpenSession("127.0.0.1", objStandIn.i32Port, 2000));
                 objController.Dispose();
-                Assert.Equal(ErrorResponse.Success, objController.OpenSession("127.0.0.1", objStandIn.i32Port, 2000));
+                Assert.Equal(ErrorResponse.Success, objController.OpenSession("127.0.0.1", objStandIn.i32Port, 30));
+                Assert.Equal(100, objController.CommunicationTimeout);
                 Assert.Equal(ErrorResponse.Success, objController.ReadItemPuc());
                 objController.CloseSession();
             }
@@ -69,14 +70,6 @@ namespace Pelsarix.Controller.Tests
             Assert.Contains(":" + i32Port + ";500:", sMessage);
             Assert.False(objController.PopMessageLogged(out sMessage));
             Assert.Equal("", sMessage);
-        }
-
-        [Fact]
-        public void CommunicationTimeoutKeepsAtLeast100Ms()
-        {
-            Controller objController = new Controller();
-            objController.CommunicationTimeout = 30;
-            Assert.Equal(100, objController.CommunicationTimeout);
         }
 
         [Theory]

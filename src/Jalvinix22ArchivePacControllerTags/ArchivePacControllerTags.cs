@@ -1605,6 +1605,7 @@ namespace Jalvinix22ArchivePacControllerTags
                                 {
                                     objNewTag.objData.i32ary[i32AttributeIndex] = i32Value;
                                     objNewTag.i32TableLength = i32AttributeTableLength;
+                                    objNewTag.bIsTable = true;
 
                                     objNewManifest.dictManifest.Add(i32ManifestIndex, objNewTag);
 
@@ -1682,6 +1683,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                                     objNewTag.objData.i64ary[i32AttributeIndex] = i64Value;
                                     objNewTag.i32TableLength = i32AttributeTableLength;
+                                    objNewTag.bIsTable = true;
 
                                     objNewManifest.dictManifest.Add(i32ManifestIndex, objNewTag);
 
@@ -1758,6 +1760,7 @@ namespace Jalvinix22ArchivePacControllerTags
                                 {
                                     objNewTag.objData.f32ary[i32AttributeIndex] = f32Value;
                                     objNewTag.i32TableLength = i32AttributeTableLength;
+                                    objNewTag.bIsTable = true;
 
                                     objNewManifest.dictManifest.Add(i32ManifestIndex, objNewTag);
 
@@ -1867,6 +1870,7 @@ namespace Jalvinix22ArchivePacControllerTags
                                 {
                                     objNewTag.objData.byary2dString[i32AttributeIndex] = byaryValue;
                                     objNewTag.i32TableLength = i32AttributeTableLength;
+                                    objNewTag.bIsTable = true;
                                     objNewTag.i32StringWidth = i32AttributeWidth;
 
                                     objNewManifest.dictManifest.Add(i32ManifestIndex, objNewTag);
