@@ -117,7 +117,8 @@ namespace ControllerStandIn
                     break;
                 case "string": case "stringtable":
                     obj.i32Width = int.Parse(saryValues[0]);
-                    string sText = sRest.Split(' ', 3).Length > 2 ? sRest.Split(' ', 3)[2] : "";
+                    string[] saryNameWidthText = sRest.Split(' ', 3);
+                    string sText = (saryNameWidthText.Length > 2) ? saryNameWidthText[2] : "";
                     obj.by2daryStrings = (sKind == "string" ? new string[] { sText } : sText.Split('|')).Select(s => Encoding.ASCII.GetBytes(s)).ToArray();
                     break;
                 case "pointer":
