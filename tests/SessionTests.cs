@@ -96,7 +96,7 @@ namespace Pelsarix.Controller.Tests
 
                 string sValue;
                 Item.eItemTypes[] earyStrings = { Item.eItemTypes.firmwareversion, Item.eItemTypes.partnumber, Item.eItemTypes.strategyname, Item.eItemTypes.strategytimestamp, Item.eItemTypes.strategydatestamp };
-                string[] saryExpected = { "R9.05.A", bCounted ? "SNAP-PAC-S1" : "GRV-EPIC-PR1", "Demo.idb", "10:15:00", "12/01/26" };
+                string[] saryExpected = { "R9.05.A", bCounted ? "SNAP-PAC-S1" : "PLAIN-1", "Demo.idb", "10:15:00", "12/01/26" };
                 for (int i = 0; i < earyStrings.Length; i++)
                 {
                     Assert.Equal(ErrorResponse.Success, objController.ReadItem(earyStrings[i], out sValue));

@@ -20,7 +20,7 @@ namespace Pelsarix.Controller.Tests
         {
             string sStrategy = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "strategy.txt"));
             if (!bCounted)
-                sStrategy = sStrategy.Replace("partnumber SNAP-PAC-S1", "partnumber GRV-EPIC-PR1").Replace("words HOST.COUNTED TX.TEMP.2", "words");
+                sStrategy = sStrategy.Replace("partnumber SNAP-PAC-S1", "partnumber PLAIN-1").Replace("words HOST.COUNTED TX.TEMP.2", "words");
             if (fnEditStrategy != null)
                 sStrategy = fnEditStrategy(sStrategy);
             string sFile = Path.GetTempFileName();
