@@ -62,6 +62,7 @@ namespace Pelsarix.Controller.Tests
                 ArchivePacControllerTags objArchive = new ArchivePacControllerTags();
                 Assert.Equal(ArchivePacControllerTags.ResultTypes.TagUploadBlocked, objArchive.ReadManifestFromController("127.0.0.1", objStandIn.i32Port, 2000, null, null, false));
                 Assert.Contains("TagUploadBlocked", objArchive.Messages.GetEntry(0));
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.InvalidManifestOption, objArchive.WriteSimpleManifest(PathOf("simple.txt"), ","));
 
                 int i32Port = objStandIn.i32Port;
                 objStandIn.Dispose();
@@ -126,13 +127,6 @@ namespace Pelsarix.Controller.Tests
                 string[] saryMessages = Enumerable.Range(0, objArchive.Messages.Count).Select(objArchive.Messages.GetEntry).ToArray();
                 Assert.Equal(new[] { "Tag Count Type integer32 Doesn't Exist on Controller",
                                      "Manifest tag changed on the controller strategy.",
-                                     "There were tag changes in the target controller." }, saryMessages);
-
-                File.WriteAllText(PathOf("manifest.xml"), ArchiveFileTests.sManifestXml.Replace("<object tag=\"Level\" type=\"float32\" value=\"3.5e+000\" />", ""));
-                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.ReadXMLManifestFromFile(PathOf("manifest.xml"), null));
-                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.VerifyManifest("127.0.0.1", objStandIn.i32Port, 2000, false));
-                saryMessages = Enumerable.Range(0, objArchive.Messages.Count).Select(objArchive.Messages.GetEntry).ToArray();
-                Assert.Equal(new[] { "Tag Count Type integer32 Doesn't Exist on Controller",
                                      "Tag Greeting type stringvariablebinary controller string width is narrower than the manifest.",
                                      "Tag Raw Type stringvariablebinary Doesn't Exist on Controller",
                                      "Tag Ints type integer32table controller table is shorter than the manifest.",
@@ -141,10 +135,17 @@ namespace Pelsarix.Controller.Tests
                                      "There were tag changes in the target controller." }, saryMessages);
 
                 // A verified file manifest reads the controller's values, tables whole.
+                File.WriteAllText(PathOf("manifest.xml"), ArchiveFileTests.sManifestXml.Replace("<object tag=\"Level\" type=\"float32\" value=\"3.5e+000\" />", ""));
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.ReadXMLManifestFromFile(PathOf("manifest.xml"), null));
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.VerifyManifest("127.0.0.1", objStandIn.i32Port, 2000, false));
                 Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.ReadManifestDataFromController("127.0.0.1", objStandIn.i32Port, 2000));
                 Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.WriteDataToOptoscript(PathOf("script.txt")));
                 Assert.Contains("Ints[0] = 1;", File.ReadAllLines(PathOf("script.txt")));
                 Assert.Contains("Names[1] = \"beta\";", File.ReadAllLines(PathOf("script.txt")));
+
+                // The tags missing on the controller fail the write.
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.ItemFault, objArchive.WriteManifestDataToController("127.0.0.1", objStandIn.i32Port, 2000));
+                Assert.Equal("There were errors writing data to the controller.", objArchive.Messages.GetEntry(0));
             }
         }
 
@@ -164,6 +165,15 @@ namespace Pelsarix.Controller.Tests
                 string sXml = File.ReadAllText(PathOf("list.xml"));
                 Assert.Contains("tag=\"Greeting\" type=\"stringvariable\" width=\"32\" ascii=\"Hello world\"", sXml);
                 Assert.Contains("tag=\"Names\" type=\"stringtable\" width=\"16\" tablelength=\"3\" index=\"2\" ascii=\"gamma\"", sXml);
+
+                // Written straight after the verify, the list holds no values: empty strings go out.
+                ArchivePacControllerTags objBlank = new ArchivePacControllerTags();
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objBlank.ReadSimpleManifest(PathOf("list.txt")));
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objBlank.VerifyManifest("127.0.0.1", objStandIn.i32Port, 2000, false));
+                Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objBlank.WriteManifestDataToController("127.0.0.1", objStandIn.i32Port, 2000));
+                string[] saryNames;
+                objStandIn.Open().ReadStringTable("Names", false, 0, 3, out saryNames);
+                Assert.Equal(new[] { "", "", "" }, saryNames);
             }
         }
 

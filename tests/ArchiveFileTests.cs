@@ -125,6 +125,11 @@ namespace Pelsarix.Controller.Tests
             Assert.Equal(ArchivePacControllerTags.ResultTypes.InvalidManifestOption, objArchive.WriteDataToInitTxtFile(PathOf("init.txt")));
             Assert.Contains("not valid", objArchive.Messages.GetEntry(0));
 
+            // A file with a bad value gives no manifest, not the part before it.
+            File.WriteAllText(PathOf("bad.xml"), sManifestXml.Replace("value=\"20\"", "value=\"2O\""));
+            Assert.Equal(ArchivePacControllerTags.ResultTypes.FileFormatError, objArchive.ReadXMLManifestFromFile(PathOf("bad.xml"), null));
+            Assert.Equal(ArchivePacControllerTags.ResultTypes.InvalidManifestOption, objArchive.WriteSimpleManifest(PathOf("a.txt"), ","));
+
             File.WriteAllText(PathOf("missing.txt"), "Count,integer32\nLevel float32 extra\n");
             Assert.Equal(ArchivePacControllerTags.ResultTypes.FileFormatError, objArchive.ReadSimpleManifest(PathOf("missing.txt")));
             Assert.Equal(ArchivePacControllerTags.ResultTypes.ManifestNotRead, objArchive.WriteDataToOptoscript(PathOf("script.txt")));

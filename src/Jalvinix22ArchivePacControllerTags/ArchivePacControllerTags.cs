@@ -6,7 +6,6 @@ using System.Xml; // read or write XML manifests
 using System.IO; // for the fancy XML writes and reads
 using System.Security.Cryptography; // for crypoto stream used on both write and read
 
-using System.Net; // for the WebUtility Decode method
 using System.Globalization;
 
 namespace Jalvinix22ArchivePacControllerTags
@@ -272,6 +271,7 @@ namespace Jalvinix22ArchivePacControllerTags
                 {
                     // the temporary variable is needed to read the attribute bitmasks of the tags
                     Messages.Add = "Trying to create temporary controller variable failed.";
+                    tResult = ResultTypes.CommunicationFault;
                 }
                 else
                 {
@@ -470,7 +470,11 @@ namespace Jalvinix22ArchivePacControllerTags
                 }
             }
 
-            if( eControllerResponse == Pelsarix.Controller.Controller.ErrorResponse.Success )
+            // a failed scan is reported, and only a complete manifest is kept
+            if( tResult == ResultTypes.Success )
+                tResult = ConvertControllerResultType(eControllerResponse);
+
+            if( tResult == ResultTypes.Success )
             {
                 eManifestSource = ManifestSource.controller;
                 objManifest = objNewManifest;
@@ -1187,6 +1191,7 @@ namespace Jalvinix22ArchivePacControllerTags
             bVerified = false;
 
             Manifest objNewManifest = new Manifest();
+            ManifestSource eNewManifestSource; // set with the manifest once the whole file is read
 
 
             ASCIIEncoding objAscii = new ASCIIEncoding();
@@ -1234,6 +1239,7 @@ namespace Jalvinix22ArchivePacControllerTags
                         osTemp.CopyTo(objMemoryStream);
                     } catch
                     {
+                        objFileStream.Close(); // releases the file
                         aesKeyHolder.Clear(); // prevents snooping in memory, but 'all bets are off' if there is open access to the local machine
                         aesKeyHolder.Dispose();
                         Messages.Add = "Password for file " + sFile + " does not match.";
@@ -1250,7 +1256,7 @@ namespace Jalvinix22ArchivePacControllerTags
                     aesKeyHolder.Clear(); // prevents snooping in memory, but 'all bets are off' if there is open access to the local machine
                     rfc2898Key.Dispose();
 
-                    eManifestSource = ManifestSource.fileObfuscated;
+                    eNewManifestSource = ManifestSource.fileObfuscated;
                 }
                 else
                 {
@@ -1259,7 +1265,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                     objFileStream.Close();
 
-                    eManifestSource = ManifestSource.fileXml;
+                    eNewManifestSource = ManifestSource.fileXml;
                 }
 
                 objManifestFileXmlReader = XmlReader.Create(objMemoryStream);
@@ -1535,7 +1541,6 @@ namespace Jalvinix22ArchivePacControllerTags
                             {
                                 try
                                 {
-                                    sAttributeAscii = WebUtility.HtmlDecode(sAttributeAscii);
                                     byaryValue = objAscii.GetBytes(sAttributeAscii);
                                 }
                                 catch
@@ -1834,7 +1839,6 @@ namespace Jalvinix22ArchivePacControllerTags
                             {
                                 try
                                 {
-                                    sAttributeAscii = WebUtility.HtmlDecode(sAttributeAscii);
                                     byaryValue = objAscii.GetBytes(sAttributeAscii);
                                 }
                                 catch
@@ -1929,7 +1933,15 @@ namespace Jalvinix22ArchivePacControllerTags
                 }
             }
 
+            if (bIsInitValueInvalid)
+            {
+                // a file with a bad object is not taken in part
+                objManifestFileXmlReader.Close();
+                objMemoryStream.Close();
+                return ResultTypes.FileFormatError;
+            }
 
+            eManifestSource = eNewManifestSource;
             objManifest = objNewManifest;
 
 
@@ -2008,6 +2020,8 @@ namespace Jalvinix22ArchivePacControllerTags
                     }
                     else
                     {
+                        objController.CloseSession();
+                        objController.Dispose();
                         return ResultTypes.CommunicationFault;
                     }
                 }
@@ -2017,6 +2031,8 @@ namespace Jalvinix22ArchivePacControllerTags
                 if (objTempTag.eType == Pelsarix.Controller.Controller.Item.eItemTypes.invalid)
                 {
                     Messages.Add = "An invalid type tag exists in the" + eManifestSource.ToString() + " manifest. This is a severe error.";
+                    objController.CloseSession();
+                    objController.Dispose();
                     return ResultTypes.InvalidTypeInManifest;
                 }
                 else if (objTestVariable.eType == Pelsarix.Controller.Controller.Item.eItemTypes.invalid)
@@ -2032,7 +2048,7 @@ namespace Jalvinix22ArchivePacControllerTags
                     Messages.Add = "Manifest tag changed on the controller strategy.";
                     bChangesFound = true;
                     objTempTag.eType = Pelsarix.Controller.Controller.Item.eItemTypes.invalid;
-                    break;
+                    continue; // the tag is left out of writes, the others are still checked
                 }
                 else
                 {
@@ -2041,6 +2057,13 @@ namespace Jalvinix22ArchivePacControllerTags
                         objTempTag.bIsTable = objTestVariable.bIsTable;
                         objTempTag.i32TableLength = objTestVariable.i32TableLength;
                         objTempTag.i32StringWidth = objTestVariable.i32StringWidth;
+
+                        // a simple manifest holds no values until they are read: the data takes the controller's lengths, padded with zeros and empty strings
+                        Array.Resize(ref objTempTag.objData.i32ary, objTempTag.i32TableLength);
+                        Array.Resize(ref objTempTag.objData.i64ary, objTempTag.i32TableLength);
+                        Array.Resize(ref objTempTag.objData.f32ary, objTempTag.i32TableLength);
+                        Array.Resize(ref objTempTag.objData.byary2dString, Math.Max(objTempTag.i32TableLength, 1));
+                        objTempTag.objData.byary2dString = Array.ConvertAll(objTempTag.objData.byary2dString, byary => byary ?? new byte[0]);
                     }
                     else if ((objTestVariable.bIsTable == true) && (objTestVariable.i32TableLength != objTempTag.i32TableLength))
                     {
@@ -2163,6 +2186,7 @@ namespace Jalvinix22ArchivePacControllerTags
         public ResultTypes WriteManifestDataToController(string sIpAddress, int i32Port, int i32TimeoutMs)
         {
             bool bChangesFound = true;
+            ResultTypes tResult = ResultTypes.Success;
             Pelsarix.Controller.Controller.ErrorResponse tControllerResult = Pelsarix.Controller.Controller.ErrorResponse.Success;
 
             Messages.Clear();
@@ -2254,6 +2278,7 @@ namespace Jalvinix22ArchivePacControllerTags
                 if (ConvertControllerResultType(tControllerResult) != ResultTypes.Success)
                 {
                     bChangesFound |= true;
+                    tResult = ConvertControllerResultType(tControllerResult);
                 }
             }
 
@@ -2263,7 +2288,7 @@ namespace Jalvinix22ArchivePacControllerTags
             objController.CloseSession();
             objController.Dispose();
 
-            return ResultTypes.Success;
+            return tResult;
         }
 
         internal ResultTypes RetrieveABlockOfTagData( Pelsarix.Controller.Controller objController, Pelsarix.Controller.Controller.Item[] aryItems, int i32StartIndex, int i32ItemLength)
