@@ -327,30 +327,20 @@ namespace Pelsarix.Controller
                 if (Tcp.Available <= 0 || myTimer.ElapsedMilliseconds >= i32TimeoutMs)
                     return ErrorResponse.CommunicationFault;
 
-                // Response received; retrieve from TCP socket
+                // Response received; retrieve from TCP socket: the status, then the name. A counted
+                // reply is received whole by its length, even when it arrives in several segments.
+                Int16 i16Status;
+                byte[] byaryName;
+                if (GetValue(out i16Status, eReceiveCountedMode.StripSize) == false || GetValue(out byaryName, RemainingResponseBytes, eReceiveCountedMode.StripSize) == false)
+                    return ErrorResponse.CommunicationFault;
 
-                // Subtract terminating 0 plus one echo if applicable
-                int i32ResponseLength = 0;
-
-                // With response tracking, four header bytes come before the name; without it, two.
-                // The same number is subtracted as the length and skipped as the offset, so both
-                // must stay in step.
-                if (ResponseTracking == true)
-                    i32ResponseLength = Tcp.Available - 4;
-                else
-                    i32ResponseLength = Tcp.Available - 2;
-
-                // Read response into response buffer; no reason to check return value, because we already know there is data available (checked above)
-                Tcp.Receive(byaryResponse, 0, byaryResponse.Length, 0);
-
-                // Convert bytes to ASCII and truncate length
+                // Convert bytes to ASCII
                 try
                 {
                     ASCIIEncoding ae = new ASCIIEncoding();
 
-                    // If the length worked out to less than zero, or goes past the buffer,
-                    // GetString throws and the method returns ItemFault.
-                    sTag = ae.GetString(byaryResponse, (ResponseTracking == true) ? 4 : 2, i32ResponseLength);
+                    // A failed conversion returns ItemFault.
+                    sTag = ae.GetString(byaryName);
                 }
                 catch (Exception e)
                 {

@@ -514,13 +514,11 @@ namespace Pelsarix.Controller
                         return Controller.ErrorResponse.CommunicationFault;
                       }
                       i32aryResponseData[attributeIdx] = i32ResponseData;
-                      // The stored value is replaced on every pass of this loop, but it ends up
-                      // holding the full array once the loop finishes.
-                      aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData = new Item.VariantData[1];
-                      aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0] = new Item.VariantData();
-                      aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0].i32ary = i32aryResponseData;
-                      aryItems[i32InitialItemsIndex + i].bSuccess = true;
                     }
+                    aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData = new Item.VariantData[1];
+                    aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0] = new Item.VariantData();
+                    aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0].i32ary = i32aryResponseData;
+                    aryItems[i32InitialItemsIndex + i].bSuccess = true;
                     break;
                   case FastDataAccessEnumerations.Version1:  // received the fields of a table.   THIS IS OBSOLETE and should never have been implemented because you cant address the fields generically like the newer version implements.
                   {

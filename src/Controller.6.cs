@@ -189,6 +189,7 @@ namespace Pelsarix.Controller
                 internal DataPointInformation dpoint;
                 internal PacPid             pid;
                 internal byte[][]           by2daryBinaryStrings;
+                internal MessageEntry[]     aryMessages;
 
                 internal VariantData()
                 {
@@ -215,6 +216,7 @@ namespace Pelsarix.Controller
                     dpoint = null;
                     pid = null;
                     by2daryBinaryStrings = null;
+                    aryMessages = null;
                 }
             }
 

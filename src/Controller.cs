@@ -954,7 +954,7 @@ namespace Pelsarix.Controller
         internal void GetObjectEnum(String sLongTagName, int i32ObjectType, Int16 i16PointType,
             out Boolean bValidData, out Item.eItemTypes eType, out Boolean bIsTable, out Boolean bIsString, out Boolean bIsPointer)
         {
-            bValidData = false;
+            bValidData = true; // a known object type code is valid data; the default case clears it
             eType = Item.eItemTypes.invalid;
             bIsTable = false;
             bIsString = false;
@@ -1074,8 +1074,8 @@ namespace Pelsarix.Controller
                 {
                     i32TxObjsSequenceId = i32TxObjsMinimumSequenceId;
                 }
+                return i32TxObjsSequenceId;
             }
-            return i32TxObjsSequenceId;
         }
         // ************************************************************
     }

@@ -475,6 +475,10 @@ namespace Pelsarix.Controller
                                 }
                                 aryMessages[j].sSubroutineName = Enc.GetString(aryText, 0, aryText.Length);
                             }
+                            Items[i].aryVariantReadWriteData = new Item.VariantData[1];
+                            Items[i].aryVariantReadWriteData[0] = new Item.VariantData();
+                            Items[i].aryVariantReadWriteData[0].aryMessages = aryMessages;
+                            Items[i].SetFlags(true, 0);
                             break;
                         // Every type accepted by the command switch has a case above.
                         default:

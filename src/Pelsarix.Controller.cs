@@ -581,7 +581,7 @@ namespace Pelsarix.Controller
                     }
 
                     //WAIT UNTIL SOCKET IS CONNECTED TO HOST
-                    int i32Counter = i32TimeoutMs / i32TxObjsMinimumSequenceId;
+                    int i32Counter = i32TimeoutMs / 25;
                     while (i32Counter > 0)
                     {
                         // Each pass sleeps 25 ms before polling. The socket counts as connected

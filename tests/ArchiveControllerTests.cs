@@ -31,11 +31,12 @@ namespace Pelsarix.Controller.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void ManifestFromControllerListsItsVariablesAndTables(bool bCounted)
+        [InlineData(true, false)]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        public void ManifestFromControllerListsItsVariablesAndTables(bool bCounted, bool bSplitReplies)
         {
-            using (StandIn objStandIn = new StandIn(bCounted))
+            using (StandIn objStandIn = new StandIn(bCounted, s => bSplitReplies ? s + "\nsplit" : s))
             {
                 ArchivePacControllerTags objArchive = new ArchivePacControllerTags();
                 Assert.Equal(ArchivePacControllerTags.ResultTypes.Success, objArchive.ReadManifestFromController("127.0.0.1", objStandIn.i32Port, 2000, null, null, false));

@@ -72,6 +72,23 @@ namespace Pelsarix.Controller.Tests
             Assert.Equal("", sMessage);
         }
 
+        [Fact]
+        public void Open6GivesUpAfterItsTimeout()
+        {
+            // With its one queue place taken, the listener leaves a further connect waiting.
+            using (Socket objListener = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp))
+            {
+                objListener.Bind(new IPEndPoint(IPAddress.IPv6Loopback, 0));
+                objListener.Listen(0);
+                int i32Port = ((IPEndPoint)objListener.LocalEndPoint).Port;
+                Assert.Equal(0, new Tcp_Client().Open6("::1", i32Port, 100));
+
+                Stopwatch objTimer = Stopwatch.StartNew();
+                Assert.Equal(-1, new Tcp_Client().Open6("::1", i32Port, 500));
+                Assert.InRange(objTimer.ElapsedMilliseconds, 450, 1000);
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -93,6 +110,13 @@ namespace Pelsarix.Controller.Tests
                 Assert.Equal(ErrorResponse.Success, objController.ReadItem(Item.eItemTypes.uptimeseconds, out i32Value));
                 Assert.InRange(i32Value, 0, 60);
                 Assert.Equal(ErrorResponse.ArgumentFault, objController.ReadItem(Item.eItemTypes.partnumber, out i32Value));
+
+                Item[] aryQueue = NewItemList(1);
+                aryQueue[0].SetRead(Item.eItemTypes.getmessagequeue);
+                aryQueue[0].objVariantArgument = new Item.VariantData { i32 = 5 };
+                Assert.Equal(ErrorResponse.Success, objController.ReadSingleItems(aryQueue, 0, 1));
+                Assert.True(aryQueue[0].SuccessfulRead);
+                Assert.Equal(new[] { "Power up", "Strategy started" }, Array.ConvertAll(aryQueue[0].aryVariantReadWriteData[0].aryMessages, objEntry => objEntry.sObjectNameOrMessage));
 
                 string sValue;
                 Item.eItemTypes[] earyStrings = { Item.eItemTypes.firmwareversion, Item.eItemTypes.partnumber, Item.eItemTypes.strategyname, Item.eItemTypes.strategytimestamp, Item.eItemTypes.strategydatestamp };
@@ -130,6 +154,9 @@ namespace Pelsarix.Controller.Tests
                     Assert.Equal(earyTypes[i], eType);
                     Assert.Equal(i32aryLengths[i], i32aryInfo[3]);
                     Assert.Equal(i32aryWidths[i], i32aryInfo[4]);
+                    bool bValidData, bIsString, bIsPointer;
+                    objController.GetObjectEnum(saryTags[i], i32aryInfo[0], 0, out bValidData, out eType, out bIsTable, out bIsString, out bIsPointer);
+                    Assert.True(bValidData);
                 }
 
                 int[] i32aryMissing;

@@ -77,6 +77,7 @@ namespace ControllerStandIn
             bool bCounted = false;
             try
             {
+                objClient.NoDelay = true;
                 NetworkStream objStream = objClient.GetStream();
                 string sLine;
                 while ((sLine = ReadLine(objStream)) != null)
@@ -93,7 +94,8 @@ namespace ControllerStandIn
                     lock (objStrategy)
                         i16Status = Answer(sLine, byaryRaw, sSecondLine, new BinaryWriter(objData));
 
-                    // Each reply goes out in one write; the mode switch answers in the mode in
+                    // Each reply goes out in one write, or with split a counted reply in two: its
+                    // header, then its data a moment later. The mode switch answers in the mode in
                     // force before it.
                     byte[] byaryData = objData.ToArray();
                     MemoryStream objReply = new MemoryStream();
@@ -102,7 +104,14 @@ namespace ControllerStandIn
                     if (bCounted)
                         objReplyWriter.Write((ushort)byaryData.Length);
                     objReplyWriter.Write(byaryData);
-                    objStream.Write(objReply.ToArray(), 0, (int)objReply.Length);
+                    byte[] byaryReply = objReply.ToArray();
+                    int i32FirstWrite = (bCounted && objStrategy.bSplitReplies) ? 4 : byaryReply.Length;
+                    objStream.Write(byaryReply, 0, i32FirstWrite);
+                    if (i32FirstWrite < byaryReply.Length)
+                    {
+                        Thread.Sleep(5);
+                        objStream.Write(byaryReply, i32FirstWrite, byaryReply.Length - i32FirstWrite);
+                    }
 
                     if (i16Status == 0 && (sLine == "HOST.COUNTED" || sLine == "HOST.NORMAL"))
                         bCounted = sLine == "HOST.COUNTED";
@@ -264,6 +273,27 @@ namespace ControllerStandIn
                 if (!s.setWords.Contains(sLast) && sLast != "TX.OBJS")
                     return i16cUnknownWord;
                 GroupRead(sLast, sSecondLine, objWriter);
+                return 0;
+            }
+
+            // 0 <n> -1 MSG.READ: the count read, then per message a status, date, time, severity,
+            // block, line, error code, I/O command, sub command, and three strings after int16
+            // lengths: the strategy, the message and the subroutine
+            if (sLast == "MSG.READ" && saryWords.Length == 4)
+            {
+                List<string> listRead = s.listMessages.Take(int.Parse(saryWords[1], CultureInfo.InvariantCulture)).ToList();
+                objWriter.Write(listRead.Count);
+                foreach (string sMessage in listRead)
+                {
+                    objWriter.Write((short)0);
+                    WriteAscii(objWriter, dtStarted.ToString("MM/dd/yyHH:mm:ss", CultureInfo.InvariantCulture));
+                    objWriter.Write(new byte[18]);
+                    foreach (string sText in new[] { s.sName, sMessage, "" })
+                    {
+                        objWriter.Write((short)sText.Length);
+                        WriteAscii(objWriter, sText);
+                    }
+                }
                 return 0;
             }
 

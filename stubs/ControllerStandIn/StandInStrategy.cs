@@ -48,6 +48,7 @@ namespace ControllerStandIn
         internal int i32Autorun;
         internal int[] i32aryMemory = new int[4];
         internal List<string> listMessages = new List<string>();
+        internal bool bSplitReplies;
         internal List<StandInObject> listObjects = new List<StandInObject>();
 
         internal static string Prefix(string sKind)
@@ -89,6 +90,7 @@ namespace ControllerStandIn
                     case "autorun": objStrategy.i32Autorun = int.Parse(sRest); break;
                     case "memory": objStrategy.i32aryMemory = saryWords.Select(int.Parse).ToArray(); break;
                     case "message": objStrategy.listMessages.Add(sRest); break;
+                    case "split": objStrategy.bSplitReplies = true; break;
                     case "battery":
                         foreach (string sTag in saryWords)
                             objStrategy.listObjects.First(o => o.PrefixedName == sTag).bBatteryBacked = true;
