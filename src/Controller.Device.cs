@@ -1,8 +1,5 @@
 using System;
 using System.Text;
-using System.Net.Sockets;
-using System.Linq;
-using System.Threading;   // Sleep()
 using System.Diagnostics;  // StopWatch
 
 namespace Pelsarix.Controller

@@ -1,9 +1,5 @@
 using System;
-using System.Linq;
 using System.Text;
-using System.Net.Sockets;
-using System.Xml.Serialization;
-using System.Xml.XPath;
 
 namespace Pelsarix.Controller
 {

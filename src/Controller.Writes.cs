@@ -1,10 +1,4 @@
 using System;
-using System.Linq;
-using System.Collections.Concurrent;
-using System.Net.Sockets;
-using System.Net.Security;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 
 namespace Pelsarix.Controller
 {

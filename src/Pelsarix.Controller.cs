@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
-using System.Text;
 using System.Net.Sockets;
 using System.Threading;
-using System.IO;
-using System.Net.NetworkInformation;
 
 
 namespace Pelsarix.Controller
