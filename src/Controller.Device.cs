@@ -82,11 +82,11 @@ namespace Pelsarix.Controller
                 }
 
                 // Determine which fast data access command the controller supports
-                bool bUDPSTREAMTCPQUEUECTL_QUEUE_PRESENT_TAG_Exists_v2 = false;
+                bool bFastDataAccessVersion2Exists = false;
                 // Only the presence of the v2 command is checked; the return value is ignored, so
                 // a failed query falls back to Version1 in the same way as a missing command.
-                Exists(saryFastDataAccessCommands[1], out bUDPSTREAMTCPQUEUECTL_QUEUE_PRESENT_TAG_Exists_v2);
-                if (bUDPSTREAMTCPQUEUECTL_QUEUE_PRESENT_TAG_Exists_v2 == true)
+                Exists(saryFastDataAccessCommands[1], out bFastDataAccessVersion2Exists);
+                if (bFastDataAccessVersion2Exists == true)
                     eFastDataAccessIndex = FastDataAccessEnumerations.Version2;
                 else
                     eFastDataAccessIndex = FastDataAccessEnumerations.Version1;

@@ -19,9 +19,9 @@ namespace Pelsarix.Controller
       // request header before any item is appended.
       bool bResetControllerCommandAndResponseBuffers = true;   // indicates that a command buffer has been sent or a response buffer has been received and its contents need to be removed and unprocessed to prepare for a subsequent command or response.
       int i32CurrentItemsIndex = i32ItemListStartIndex;
-      // Despite the name this counts items already placed in a sent command, rising from 0 up to
+      // Counts the items already placed in a command, rising from 0 up to
       // i32NumberOfItemsToRead; the outer loop ends when it reaches that count.
-      int i32NumberofIterationsLeft = 0;
+      int i32NumberofItemsPlaced = 0;
       string sHeader = null;
       ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
       byte[] requestSignature = null;
@@ -50,14 +50,14 @@ namespace Pelsarix.Controller
         }
         // Each pass of this loop is one full request/response exchange. Passes repeat until every
         // requested item has been placed in a command that was sent.
-        while (i32NumberofIterationsLeft < i32NumberOfItemsToRead)  // loop doesnt repeat for multiple useful data groups <GREAD> responses for one <GREAD> request or vise versa
+        while (i32NumberofItemsPlaced < i32NumberOfItemsToRead)  // loop doesnt repeat for multiple useful data groups <GREAD> responses for one <GREAD> request or vise versa
         {
           int i32InitialItemsIndex = i32CurrentItemsIndex;
           bool bMaxCommandSizeNotReached = true;
           string sElementObjsResponseSignature = null;  // the complete signature response after the size field.
           // Items are appended until the command buffer reports it is full or until no items are
           // left.
-          while (bMaxCommandSizeNotReached && i32NumberofIterationsLeft < i32NumberOfItemsToRead)
+          while (bMaxCommandSizeNotReached && i32NumberofItemsPlaced < i32NumberOfItemsToRead)
           {
             // Runs at the start of each chunk. It clears the buffers, makes sure the socket is
             // empty, and writes the header and sequence signature.
@@ -132,15 +132,15 @@ namespace Pelsarix.Controller
                     // In version 2 the tag is followed by one byte per requested point attribute
                     // and a 0 terminator. For 3 attributes, 4 bytes go after the tag.
                     sHeader = " " + aryItems[i32CurrentItemsIndex].GetTag() + " ";  // space chars here are part of the command format.
-                    byte[] bItemHeader = new byte[aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length + 1];
+                    byte[] byaryItemHeader = new byte[aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length + 1];
                     for (int i32AttributeIdx = 0; i32AttributeIdx < aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length; ++i32AttributeIdx)
                     {
-                      bItemHeader[i32AttributeIdx] = (byte)aryItems[i32CurrentItemsIndex].earyAnalogAttributes[i32AttributeIdx];
+                      byaryItemHeader[i32AttributeIdx] = (byte)aryItems[i32CurrentItemsIndex].earyAnalogAttributes[i32AttributeIdx];
                     }
-                    bItemHeader[aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length] = (byte)0;  // one more with 0 termination after all the attributes.
+                    byaryItemHeader[aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length] = (byte)0;  // one more with 0 termination after all the attributes.
                     // The attribute bytes are appended as raw bytes, not as text, so that no
                     // character encoding changes them.
-                    bMaxCommandSizeNotReached = AppendStringThenBytesToCommand(sHeader, bItemHeader, 0, aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length + 1);
+                    bMaxCommandSizeNotReached = AppendStringThenBytesToCommand(sHeader, byaryItemHeader, 0, aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length + 1);
                     break;
                   default:
                     return ErrorResponse.ItemFault;
@@ -159,13 +159,13 @@ namespace Pelsarix.Controller
                     break;
                   case FastDataAccessEnumerations.Version2:  // v2.0 item header signature format
                     sHeader = " " + aryItems[i32CurrentItemsIndex].GetTag() + " ";  // space chars here are part of the command format.
-                    byte[] bItemHeader = new byte[aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length + 1];
+                    byte[] byaryItemHeader = new byte[aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length + 1];
                     for (int i32AttributeIdx = 0; i32AttributeIdx < aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length; ++i32AttributeIdx)
                     {
-                      bItemHeader[i32AttributeIdx] = (byte)aryItems[i32CurrentItemsIndex].earyDiscreteAttributes[i32AttributeIdx];
+                      byaryItemHeader[i32AttributeIdx] = (byte)aryItems[i32CurrentItemsIndex].earyDiscreteAttributes[i32AttributeIdx];
                     }
-                    bItemHeader[aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length] = (byte)0;  // one more with 0 termination after all the attributes.
-                    bMaxCommandSizeNotReached = AppendStringThenBytesToCommand(sHeader, bItemHeader, 0, aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length + 1);
+                    byaryItemHeader[aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length] = (byte)0;  // one more with 0 termination after all the attributes.
+                    bMaxCommandSizeNotReached = AppendStringThenBytesToCommand(sHeader, byaryItemHeader, 0, aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length + 1);
                     break;
                   default:
                     return ErrorResponse.ItemFault;
@@ -200,7 +200,7 @@ namespace Pelsarix.Controller
             // Counting happens only after an item is accepted into the command, so
             // i32CurrentItemsIndex - i32InitialItemsIndex equals the number of items in this
             // request.
-            ++i32NumberofIterationsLeft;  // otherwise keep adding commands
+            ++i32NumberofItemsPlaced;  // otherwise keep adding commands
             ++i32CurrentItemsIndex;
           }
           // subtransaction = command/response tx/rcv
@@ -550,15 +550,15 @@ namespace Pelsarix.Controller
                   LogErrorInformation("Response size mismatch type expected " + aryItems[i32InitialItemsIndex + i].GetItemType() + " size reported is " + i32ObjectSize);
                   return ErrorResponse.CommunicationFault;
                 }
-                PacPid idobj;
-                if (false == GetValue(out idobj))
+                PacPid pidobj;
+                if (false == GetValue(out pidobj))
                 {
                   LogErrorInformation("Communication timeout or socket error while retrieving object data, item " + aryItems[i32InitialItemsIndex + i].sTag + ";" + aryItems[i32InitialItemsIndex + i].eType.ToString());
                   return Controller.ErrorResponse.CommunicationFault;
                 }
                 aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData = new Item.VariantData[1];
                 aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0] = new Item.VariantData();
-                aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0].pid = idobj;
+                aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0].pid = pidobj;
                 aryItems[i32InitialItemsIndex + i].bSuccess = true;
                 break;
               }
@@ -572,8 +572,8 @@ namespace Pelsarix.Controller
                   LogErrorInformation("Response size mismatch type expected " + aryItems[i32InitialItemsIndex + i].GetItemType() + " size reported is " + i32ObjectSize);
                   return ErrorResponse.CommunicationFault;
                 }
-                byte[] by2daryResponseAscii = null;  // allocate full object size response and convert back down to ascii.
-                if (false == GetValue(out by2daryResponseAscii, i32ObjectSize, eReceiveCountedMode.StripErrorSize))
+                byte[] byaryResponseAscii = null;  // allocate full object size response and convert back down to ascii.
+                if (false == GetValue(out byaryResponseAscii, i32ObjectSize, eReceiveCountedMode.StripErrorSize))
                 {
                   LogErrorInformation("Communication timeout or socket error while retrieving object data, item " + aryItems[i32InitialItemsIndex + i].sTag + ";" + aryItems[i32InitialItemsIndex + i].eType.ToString());
                   return Controller.ErrorResponse.CommunicationFault;
@@ -583,7 +583,7 @@ namespace Pelsarix.Controller
                 // successful, so one bad string does not abort the batch.
                 try
                 {
-                  sResponseData = ascii.GetString(by2daryResponseAscii, 0, by2daryResponseAscii.Length);
+                  sResponseData = ascii.GetString(byaryResponseAscii, 0, byaryResponseAscii.Length);
                 }
                 catch
                 {
@@ -717,15 +717,15 @@ namespace Pelsarix.Controller
                   // call, because the stream position can no longer be trusted.
                   if (0 <= i32ObjectSize && 1024 >= i32ObjectSize)  // each string is limited to 1024 characters.
                   {
-                    byte[] by2daryResponseAscii = null;  // allocate full object size response and convert back down to ascii.
-                    if (false == GetValue(out by2daryResponseAscii, i32ObjectSize, eReceiveCountedMode.StripErrorSize))
+                    byte[] byaryResponseAscii = null;  // allocate full object size response and convert back down to ascii.
+                    if (false == GetValue(out byaryResponseAscii, i32ObjectSize, eReceiveCountedMode.StripErrorSize))
                     {
                       LogErrorInformation("Communication timeout or socket error while retrieving data, item " + aryItems[i32InitialItemsIndex + i].sTag + ";" + aryItems[i32InitialItemsIndex + i].eType.ToString());
                       return Controller.ErrorResponse.CommunicationFault;
                     }
                     try
                     {
-                      saryResponseData[j] = ascii.GetString(by2daryResponseAscii, 0, by2daryResponseAscii.Length);
+                      saryResponseData[j] = ascii.GetString(byaryResponseAscii, 0, byaryResponseAscii.Length);
                     }
                     catch
                     {
@@ -751,8 +751,8 @@ namespace Pelsarix.Controller
                 bool bFirstIteration = true;
                 // Uses the same layout as string tables, but each row is kept as raw bytes and not
                 // converted to ASCII.
-                byte[][] b2daryResponseData = new byte[aryItems[i32InitialItemsIndex + i].GetNumberofElements()][];
-                for (int j = 0; j < b2daryResponseData.Length; ++j)
+                byte[][] by2daryResponseData = new byte[aryItems[i32InitialItemsIndex + i].GetNumberofElements()][];
+                for (int j = 0; j < by2daryResponseData.Length; ++j)
                 {
                   if (false == bFirstIteration)
                   {
@@ -765,7 +765,7 @@ namespace Pelsarix.Controller
                   bFirstIteration = false;
                   if (0 <= i32ObjectSize && 1024 >= i32ObjectSize)  // each string is limited to 1024 characters.
                   {
-                    if (false == GetValue(out b2daryResponseData[j], i32ObjectSize, eReceiveCountedMode.StripErrorSize))
+                    if (false == GetValue(out by2daryResponseData[j], i32ObjectSize, eReceiveCountedMode.StripErrorSize))
                     {
                       LogErrorInformation("Communication timeout or socket error while retrieving data, item " + aryItems[i32InitialItemsIndex + i].sTag + ";" + aryItems[i32InitialItemsIndex + i].eType.ToString());
                       return Controller.ErrorResponse.CommunicationFault;
@@ -780,7 +780,7 @@ namespace Pelsarix.Controller
                 }
                 aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData = new Item.VariantData[1];
                 aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0] = new Item.VariantData();
-                aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0].by2daryBinaryStrings = b2daryResponseData;
+                aryItems[i32InitialItemsIndex + i].aryVariantReadWriteData[0].by2daryBinaryStrings = by2daryResponseData;
                 aryItems[i32InitialItemsIndex + i].bSuccess = true;
                 break;
               }

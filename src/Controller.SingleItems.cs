@@ -128,7 +128,7 @@ namespace Pelsarix.Controller
                         case Item.eItemTypes.getmessagequeue:
                             // The requested message count is capped at 1000; a request of 5000
                             // sends "0 1000 -1 MSG.READ". The cap keeps the request within the
-                            // range the reply count is checked against at 319.
+                            // range the reply count is checked against below.
                             i32Temp = Items[i].objVariantArgument.i32;
                             i32Temp = Math.Min(1000, i32Temp);
                             // The count is formatted with globalControllerNumberFormat so the
@@ -220,15 +220,15 @@ namespace Pelsarix.Controller
                             }
 
                             // As above, all remaining reply bytes form the string.
-                            int i32Offset = this.RemainingResponseBytes;
-                            byte[] Data = null;
-                            if (!GetValue(out Data, i32Offset, eReceiveCountedMode.StripSize))
+                            int i32Length = this.RemainingResponseBytes;
+                            byte[] aryStrategyText = null;
+                            if (!GetValue(out aryStrategyText, i32Length, eReceiveCountedMode.StripSize))
                             {
                                 s = "ReadSingleItems(); " + Items[i].GetItemType().ToString() + " failed retrieving data.";
                                 LogErrorInformation(s);
                                 return ErrorResponse.CommunicationFault;
                             }
-                            s = Enc.GetString(Data, 0, Data.Length);
+                            s = Enc.GetString(aryStrategyText, 0, aryStrategyText.Length);
                             Items[i].aryVariantReadWriteData = new Item.VariantData[1];
                             Items[i].aryVariantReadWriteData[0] = new Item.VariantData();
                             Items[i].aryVariantReadWriteData[0].s = s;
@@ -275,8 +275,8 @@ namespace Pelsarix.Controller
                             }
                          
                             i32Temp = this.RemainingResponseBytes;
-                            byte[] Bits = null;
-                            if (!GetValue(out Bits, i32Temp, eReceiveCountedMode.StripSize))
+                            byte[] aryDigits = null;
+                            if (!GetValue(out aryDigits, i32Temp, eReceiveCountedMode.StripSize))
                             {
                                 LogErrorInformation("ReadSingleItems(); " + Items[i].GetItemType().ToString() + " failed without a response.");
                                 return ErrorResponse.CommunicationFault;
@@ -285,7 +285,7 @@ namespace Pelsarix.Controller
                             // value. int.Parse throws FormatException on empty or non-numeric
                             // text; the exception leaves the method and the lock statement
                             // releases objLock.
-                            int i32Value = int.Parse(Enc.GetString(Bits, 0, Bits.Length));
+                            int i32Value = int.Parse(Enc.GetString(aryDigits, 0, aryDigits.Length));
                             Items[i].aryVariantReadWriteData = new Item.VariantData[1];
                             Items[i].aryVariantReadWriteData[0] = new Item.VariantData();
                             Items[i].aryVariantReadWriteData[0].i32 = i32Value;
@@ -368,7 +368,7 @@ namespace Pelsarix.Controller
                                 return ErrorResponse.CommunicationFault;
                             }
                             // The count comes from the wire, so it is bounded to 0..1000 before it
-                            // sizes the array. 1000 is the same cap applied to the request at 113.
+                            // sizes the array. 1000 is the same cap applied to the request above.
                             if (i32MessageCount < 0 || i32MessageCount > 1000)
                             {
                                 LogErrorInformation("ReadSingleItems(); " + Items[i].GetItemType().ToString() + " experienced a timeout or socket error.");
@@ -698,10 +698,10 @@ namespace Pelsarix.Controller
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].eType = theType;
-                int i32Temp;
+                int i32Errors;
                 // Any non-Success result from WriteSingleItems, including argument or item faults,
                 // is reported as CommunicationFault. The original code is not passed on.
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -723,8 +723,8 @@ namespace Pelsarix.Controller
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].eType = theType;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -744,8 +744,8 @@ namespace Pelsarix.Controller
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].eType = theType;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -765,8 +765,8 @@ namespace Pelsarix.Controller
                 Item[] Items = NewItemList(1);
                 Items[0].Reset();
                 Items[0].eType = theType;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -803,8 +803,8 @@ namespace Pelsarix.Controller
                 Items[0].earyAnalogAttributes[0] = eAnalogAttribute;
                 Items[0].aryVariantReadWriteData = Item.NewVariantDataArray(1);
                 Items[0].aryVariantReadWriteData[0].f32 = f32Value;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -839,8 +839,8 @@ namespace Pelsarix.Controller
                 Items[0].earyDiscreteAttributes[0] = eDiscreteAttribute;
                 Items[0].aryVariantReadWriteData = Item.NewVariantDataArray(1);
                 Items[0].aryVariantReadWriteData[0].b = bState;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -861,8 +861,8 @@ namespace Pelsarix.Controller
             Items[0].eType = theType;
             Items[0].aryVariantReadWriteData = Item.NewVariantDataArray(1);
             Items[0].aryVariantReadWriteData[0].f32 = f32Value;
-            int i32Temp;
-            if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+            int i32Errors;
+            if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
             {
                 return ErrorResponse.CommunicationFault;
             }
@@ -884,8 +884,8 @@ namespace Pelsarix.Controller
                 Items[0].eType = theType;
                 Items[0].aryVariantReadWriteData = Item.NewVariantDataArray(1);
                 Items[0].aryVariantReadWriteData[0].f32 = f32Value;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -908,8 +908,8 @@ namespace Pelsarix.Controller
                 Items[0].eType = theType;
                 Items[0].aryVariantReadWriteData = Item.NewVariantDataArray(1);
                 Items[0].aryVariantReadWriteData[0].f32 = f32Value;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -942,8 +942,8 @@ namespace Pelsarix.Controller
                 // array.
                 Items[0].i32Elements = i32WriteLength;
                 Items[0].i32ControllerStartIndex = i32ControllerStartIndex;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -966,8 +966,8 @@ namespace Pelsarix.Controller
                 Items[0].eType = theType;
                 Items[0].aryVariantReadWriteData = Item.NewVariantDataArray(1);
                 Items[0].aryVariantReadWriteData[0].i32 = i32Value;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -1000,8 +1000,8 @@ namespace Pelsarix.Controller
                 // array.
                 Items[0].i32Elements = i32WriteLength;
                 Items[0].i32ControllerStartIndex = i32ControllerStartIndex;
-                int i32Temp;
-                if (WriteSingleItems(Items, 0, 1, out i32Temp) != ErrorResponse.Success)
+                int i32Errors;
+                if (WriteSingleItems(Items, 0, 1, out i32Errors) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }

@@ -26,10 +26,10 @@ namespace Pelsarix.Controller
         internal int                                i32Port                         = 0;
         internal bool                               bResponseTracking               = false;
         /// <summary>
-        /// Also serves as the lowest communication timeout in milliseconds that
+        /// The lowest communication timeout in milliseconds that
         /// CommunicationTimeout will accept.
         /// </summary>
-        internal const int                          i32WriteBufferPadding           = 100;
+        internal const int                          i32MinimumTimeoutMs             = 100;
         /// <summary>
         /// TX.OBJS sequence ids cycle within 10..99 inclusive; see NextTxObjsSequenceID.
         /// </summary>
@@ -291,7 +291,7 @@ namespace Pelsarix.Controller
             get { return i32TimeoutMs; }
             // Values below 100 ms, including zero and negatives, become 100; e.g. 30 is stored as
             // 100, 2000 stays 2000.
-            set { i32TimeoutMs = Math.Max(value, i32WriteBufferPadding); }
+            set { i32TimeoutMs = Math.Max(value, i32MinimumTimeoutMs); }
         }
 
 

@@ -571,7 +571,7 @@ namespace Pelsarix.Controller
                         SocketException SocketExceptionObj = exConnect as SocketException;
                         if (SocketExceptionObj == null || SocketExceptionObj.SocketErrorCode != SocketError.WouldBlock)  //WSAEWOULDBLOCK ERROR, NORMAL IF CALLED FROM NON-BLOCKING
                         {
-                            Thread.Sleep(i32WriteBufferPadding);
+                            Thread.Sleep(i32MinimumTimeoutMs);
                             strError = exConnect.ToString();
                             return -1;
                         }
