@@ -137,7 +137,7 @@ namespace Pelsarix.Controller
                     {
                       byaryItemHeader[i32AttributeIdx] = (byte)aryItems[i32CurrentItemsIndex].earyAnalogAttributes[i32AttributeIdx];
                     }
-                    byaryItemHeader[aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length] = (byte)0;  // one more with 0 termination after all the attributes.
+                    byaryItemHeader[aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length] = 0;  // one more with 0 termination after all the attributes.
                     // The attribute bytes are appended as raw bytes, not as text, so that no
                     // character encoding changes them.
                     bMaxCommandSizeNotReached = AppendStringThenBytesToCommand(sHeader, byaryItemHeader, 0, aryItems[i32CurrentItemsIndex].earyAnalogAttributes.Length + 1);
@@ -164,7 +164,7 @@ namespace Pelsarix.Controller
                     {
                       byaryItemHeader[i32AttributeIdx] = (byte)aryItems[i32CurrentItemsIndex].earyDiscreteAttributes[i32AttributeIdx];
                     }
-                    byaryItemHeader[aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length] = (byte)0;  // one more with 0 termination after all the attributes.
+                    byaryItemHeader[aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length] = 0;  // one more with 0 termination after all the attributes.
                     bMaxCommandSizeNotReached = AppendStringThenBytesToCommand(sHeader, byaryItemHeader, 0, aryItems[i32CurrentItemsIndex].earyDiscreteAttributes.Length + 1);
                     break;
                   default:
@@ -469,7 +469,7 @@ namespace Pelsarix.Controller
                   {
                     // A version 1 point reply must report a size of exactly 31, which is then read
                     // as a whole DataPointInformation.
-                    if (31 != i32ObjectSize)  // controller object size mismatch.
+                    if (DataPointInformation.ThisObjectSize != i32ObjectSize)  // controller object size mismatch.
                     {
                       LogErrorInformation("Response size mismatch type expected " + aryItems[i32InitialItemsIndex + i].GetItemType() + " size reported is " + i32ObjectSize);
                       return ErrorResponse.CommunicationFault;
@@ -518,7 +518,7 @@ namespace Pelsarix.Controller
                     break;
                   case FastDataAccessEnumerations.Version1:  // received the fields of a table.   THIS IS OBSOLETE and should never have been implemented because you cant address the fields generically like the newer version implements.
                   {
-                    if (31 != i32ObjectSize)  // controller object size mismatch.
+                    if (DataPointInformation.ThisObjectSize != i32ObjectSize)  // controller object size mismatch.
                     {
                       LogErrorInformation("Response size mismatch type expected " + aryItems[i32InitialItemsIndex + i].GetItemType() + " size reported is " + i32ObjectSize);
                       return ErrorResponse.CommunicationFault;

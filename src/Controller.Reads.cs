@@ -217,7 +217,7 @@ namespace Pelsarix.Controller
 		{
 			lock (objLock)
 			{
-				f32Variable = (float)0.0;
+				f32Variable = 0.0F;
 				Item[] aryItem = NewItemList(1);
 				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pfloat32 : Item.eItemTypes.float32);
 				ErrorResponse eResponse = ReadGroupItems(aryItem, 0, aryItem.Length);
@@ -248,7 +248,7 @@ namespace Pelsarix.Controller
 		{
 			lock (objLock)
 			{
-				f32Variable = (float)0.0;
+				f32Variable = 0.0F;
 				Item[] aryItem = NewItemList(1);
 				// Up timers are read as a float in the xx.yy form noted above, the same way as a
 				// plain float variable but with the up timer item type.
@@ -281,7 +281,7 @@ namespace Pelsarix.Controller
 		{
 			lock (objLock)
 			{
-				f32Variable = (float)0.0;
+				f32Variable = 0.0F;
 				Item[] aryItem = NewItemList(1);
 				// Down timers use the same float form as up timers; only the item type differs.
 				aryItem[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pdowntimer : Item.eItemTypes.downtimer);
