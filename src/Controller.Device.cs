@@ -250,9 +250,8 @@ namespace Pelsarix.Controller
                         return false;
                     }
 
-                } catch (Exception e)
+                } catch (Exception)
                 {
-                    String sException = e.Message;
                     return false;
                 }
 
@@ -339,10 +338,9 @@ namespace Pelsarix.Controller
                     // A failed conversion returns ItemFault.
                     sTag = ae.GetString(byaryName);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     // Conversion failed, return failure
-                    String sException = e.Message;
                     return ErrorResponse.ItemFault;
                 }
 

@@ -26,7 +26,6 @@ namespace Pelsarix.Controller
       ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
       byte[] requestSignature = null;
       byte[] reponseSignature = null;
-      ByteBucket oneItemBytesReadBucket = new ByteBucket(256);  // used to parse individual items that where previously buffered into a message class and give it isolation for parsing.
       // The whole exchange runs under objLock so that no other call can put bytes on the socket
       // between a request and the end of its response.
       lock (objLock)

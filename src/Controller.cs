@@ -165,7 +165,6 @@ namespace Pelsarix.Controller
             bTcpConnectionOpen = false;
             bFragmentedTranmissions = true;
             bHasHostCounted = false;
-            bTcpConnectionOpen = false;
             f64FirmwareVersion = 0.0;
             f32IoFreshnessSeconds = 1.0F;
         }

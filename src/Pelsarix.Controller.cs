@@ -39,9 +39,8 @@ namespace Pelsarix.Controller
                         listErrorLog.RemoveAt(listErrorLog.Count - 1);
                     listErrorLog.Insert(0, sLogMessage);
                 }
-                catch (Exception exObj)
+                catch (Exception)
                 {
-                    string s = exObj.Message;
                 }
             }
         }

@@ -740,10 +740,6 @@ namespace Jalvinix22ArchivePacControllerTags
         {
             ASCIIEncoding objAsciiEnc = new ASCIIEncoding();
 
-            XmlWriterSettings inittxtWriterSettings = new XmlWriterSettings();
-            inittxtWriterSettings.Indent = true;
-            inittxtWriterSettings.IndentChars = "  ";
-
             StreamWriter swInitTxtFile;
 
             NumberFormatInfo objNumberFormatInfoReal = new CultureInfo("en-US", false).NumberFormat;
@@ -1074,7 +1070,6 @@ namespace Jalvinix22ArchivePacControllerTags
                 Pelsarix.Controller.Controller.Item.eItemTypes.stringtablebinary
             };
             Manifest objNewManifest = new Manifest();
-            Dictionary<string, int> dictDuplicateChecker = new Dictionary<string, int>();
             TextReader filTextFile = null;
             int i32ManifestIndex = 0;
             string sLine;
@@ -1270,7 +1265,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                 objManifestFileXmlReader = XmlReader.Create(objMemoryStream);
             }
-            catch (Exception objException)
+            catch (Exception)
             {
                 if (objManifestFileXmlReader != null)
                     objManifestFileXmlReader.Close();
@@ -2225,8 +2220,6 @@ namespace Jalvinix22ArchivePacControllerTags
 
             objController.eFastDataAccessIndex = Pelsarix.Controller.Controller.FastDataAccessEnumerations.Version1;
 
-            Pelsarix.Controller.Controller.Item[] aryReads = Pelsarix.Controller.Controller.NewItemList(1);
-            
             bChangesFound = false;
             for ( int i32ManifestIndex = 0; i32ManifestIndex < objManifest.dictManifest.Count; i32ManifestIndex++ )
             {
