@@ -138,31 +138,31 @@ namespace Jalvinix22ArchivePacControllerTags
 
         public class MessageLog
         {
-            internal List<string> listList = new List<string>();
+            internal List<string> listMessages = new List<string>();
             internal int i32Limit = 2048; // approximately a message a second for half an hour
 
             public MessageLog()
             {
-                listList.Clear();
+                listMessages.Clear();
             }
 
             internal void Clear()
             {
-                listList.Clear();
+                listMessages.Clear();
             }
 
             public int Count
             {
-                get { return listList.Count; }
+                get { return listMessages.Count; }
             }
 
             internal string Add
             {
                 set
                 {
-                    if( listList.Count >= i32Limit )
-                        listList.RemoveAt(0);
-                    listList.Add(value);
+                    if( listMessages.Count >= i32Limit )
+                        listMessages.RemoveAt(0);
+                    listMessages.Add(value);
                 }
             }
 
@@ -176,8 +176,8 @@ namespace Jalvinix22ArchivePacControllerTags
 
             public string GetEntry( int i32Index )
             {
-                if( ( i32Index >= 0 ) && ( i32Index < listList.Count) )
-                    return listList[i32Index];
+                if( ( i32Index >= 0 ) && ( i32Index < listMessages.Count) )
+                    return listMessages[i32Index];
                 return null;
             }
         }
@@ -707,7 +707,7 @@ namespace Jalvinix22ArchivePacControllerTags
             // now check if encryption is used
             if (sPassword != null)
             {
-                CryptoStream osTemp = null;
+                CryptoStream objCryptoStream = null;
 
                 Rfc2898DeriveBytes rfc2898Key = null;
                 Aes aesKeyHolder = null;
@@ -716,10 +716,10 @@ namespace Jalvinix22ArchivePacControllerTags
                 aesKeyHolder = new System.Security.Cryptography.AesManaged();
                 aesKeyHolder.Key = rfc2898Key.GetBytes(aesKeyHolder.KeySize / 8 );
                 aesKeyHolder.IV = rfc2898Key.GetBytes(aesKeyHolder.BlockSize / 8);
-                osTemp = new CryptoStream(objFileStream, aesKeyHolder.CreateEncryptor(), CryptoStreamMode.Write);
-                objMemoryStream.CopyTo(osTemp);
+                objCryptoStream = new CryptoStream(objFileStream, aesKeyHolder.CreateEncryptor(), CryptoStreamMode.Write);
+                objMemoryStream.CopyTo(objCryptoStream);
                 objMemoryStream.Close();
-                osTemp.Close();
+                objCryptoStream.Close();
                 objFileStream.Close();
                 aesKeyHolder.Clear(); // prevents snooping in memory, but 'all bets are off' if there is open access to the local machine
                 aesKeyHolder.Dispose();
@@ -877,7 +877,7 @@ namespace Jalvinix22ArchivePacControllerTags
         // obfuscated manifests are not written in this format
         public ResultTypes WriteSimpleManifest(string sFile, string sDelimiter)
         {
-            StreamWriter swInitTxtFile;
+            StreamWriter swSimpleManifestFile;
             TimeZone localZone = System.TimeZone.CurrentTimeZone;
             DateTime localDate = DateTime.Now;
 
@@ -898,7 +898,7 @@ namespace Jalvinix22ArchivePacControllerTags
             // the file is overwritten if it exists
             try
             {
-                swInitTxtFile = File.CreateText(sFile);
+                swSimpleManifestFile = File.CreateText(sFile);
             }
             catch (Exception objException)
             {
@@ -906,17 +906,17 @@ namespace Jalvinix22ArchivePacControllerTags
                 return ResultTypes.FileError;
             }
 
-            swInitTxtFile.WriteLine("' computer generated simple manifest {0}... format is object name[delimiter]object type... like i32,integer32", sFile);
-            swInitTxtFile.WriteLine("' file created {0}; {1}", localDate, localZone.StandardName);
+            swSimpleManifestFile.WriteLine("' computer generated simple manifest {0}... format is object name[delimiter]object type... like i32,integer32", sFile);
+            swSimpleManifestFile.WriteLine("' file created {0}; {1}", localDate, localZone.StandardName);
 
             for (int i32ManifestIndex = 0; i32ManifestIndex < objManifest.dictManifest.Count; i32ManifestIndex++)
             {
-                swInitTxtFile.WriteLine("{0}{1}{2}", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), sDelimiter, objManifest.dictManifest[i32ManifestIndex].eType);
+                swSimpleManifestFile.WriteLine("{0}{1}{2}", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), sDelimiter, objManifest.dictManifest[i32ManifestIndex].eType);
             }
 
-            swInitTxtFile.Flush();
-            swInitTxtFile.Close();
-            swInitTxtFile.Dispose();
+            swSimpleManifestFile.Flush();
+            swSimpleManifestFile.Close();
+            swSimpleManifestFile.Dispose();
 
             return ResultTypes.Success;
         }
@@ -924,7 +924,7 @@ namespace Jalvinix22ArchivePacControllerTags
         public ResultTypes WriteDataToOptoscript(string sFile)
         {
             ASCIIEncoding objAsciiEnc = new ASCIIEncoding();
-            StreamWriter Optoscript;
+            StreamWriter swScriptFile;
 
             NumberFormatInfo objNumberFormatInfoReal = new CultureInfo("en-US", false).NumberFormat;
             objNumberFormatInfoReal.NumberDecimalSeparator = ".";
@@ -958,7 +958,7 @@ namespace Jalvinix22ArchivePacControllerTags
             // the file is overwritten if it exists
             try
             {
-                Optoscript = File.CreateText(sFile);
+                swScriptFile = File.CreateText(sFile);
             }
             catch (Exception exFileCreate)
             {
@@ -966,8 +966,8 @@ namespace Jalvinix22ArchivePacControllerTags
                 return ResultTypes.FileError;
             }
 
-            Optoscript.WriteLine("// computer generated optoscript file for PAC Controllers");
-            Optoscript.WriteLine("// file created {0}; {1}", DateTime.Now, localZone.StandardName);
+            swScriptFile.WriteLine("// computer generated optoscript file for PAC Controllers");
+            swScriptFile.WriteLine("// file created {0}; {1}", DateTime.Now, localZone.StandardName);
 
 
             for (int i32ManifestIndex = 0; i32ManifestIndex < objManifest.dictManifest.Count; i32ManifestIndex++)
@@ -977,26 +977,26 @@ namespace Jalvinix22ArchivePacControllerTags
                 switch (eItemType)
                 {
                     case Pelsarix.Controller.Controller.Item.eItemTypes.integer32:
-                        Optoscript.WriteLine("{0} = {1};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), objManifest.dictManifest[i32ManifestIndex].objData.i32.ToString(objNumberFormatInfoReal));
+                        swScriptFile.WriteLine("{0} = {1};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), objManifest.dictManifest[i32ManifestIndex].objData.i32.ToString(objNumberFormatInfoReal));
                         break;
 
                     case Pelsarix.Controller.Controller.Item.eItemTypes.integer64:
-                        Optoscript.WriteLine("{0} = {1}I64;", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), objManifest.dictManifest[i32ManifestIndex].objData.i64.ToString(objNumberFormatInfoReal));
+                        swScriptFile.WriteLine("{0} = {1}I64;", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), objManifest.dictManifest[i32ManifestIndex].objData.i64.ToString(objNumberFormatInfoReal));
                         break;
 
                     case Pelsarix.Controller.Controller.Item.eItemTypes.float32:
-                        Optoscript.WriteLine("{0} = {1};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), objManifest.dictManifest[i32ManifestIndex].objData.f32.ToString("e8", objNumberFormatInfoReal));
+                        swScriptFile.WriteLine("{0} = {1};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), objManifest.dictManifest[i32ManifestIndex].objData.f32.ToString("e8", objNumberFormatInfoReal));
                         break;
 
                     case Pelsarix.Controller.Controller.Item.eItemTypes.stringvariablebinary:
                         if (IsByteArrayPrintableJalvinixScript(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[0]))
                         {
                             string stemp = objAsciiEnc.GetString(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[0]);
-                            Optoscript.WriteLine("{0} = \"{1}\";", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), stemp);
+                            swScriptFile.WriteLine("{0} = \"{1}\";", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), stemp);
                         }
                         else
                         {
-                            Optoscript.WriteLine("// string variable {0} is binary and is not printed", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag));
+                            swScriptFile.WriteLine("// string variable {0} is binary and is not printed", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag));
                         }
                         break;
 
@@ -1004,7 +1004,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                         for (int i32ArrayIndex = 0; i32ArrayIndex < objManifest.dictManifest[i32ManifestIndex].i32TableLength; i32ArrayIndex++)
                         {
-                            Optoscript.WriteLine("{0}[{1}] = {2};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].objData.i32ary[i32ArrayIndex].ToString(objNumberFormatInfoReal));
+                            swScriptFile.WriteLine("{0}[{1}] = {2};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].objData.i32ary[i32ArrayIndex].ToString(objNumberFormatInfoReal));
                         }
 
                         break;
@@ -1013,7 +1013,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                         for (int i32ArrayIndex = 0; i32ArrayIndex < objManifest.dictManifest[i32ManifestIndex].i32TableLength; i32ArrayIndex++)
                         {
-                            Optoscript.WriteLine("{0}[{1}] = {2}I64;", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].objData.i64ary[i32ArrayIndex].ToString(objNumberFormatInfoReal));
+                            swScriptFile.WriteLine("{0}[{1}] = {2}I64;", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].objData.i64ary[i32ArrayIndex].ToString(objNumberFormatInfoReal));
                         }
 
                         break;
@@ -1022,7 +1022,7 @@ namespace Jalvinix22ArchivePacControllerTags
 
                         for (int i32ArrayIndex = 0; i32ArrayIndex < objManifest.dictManifest[i32ManifestIndex].i32TableLength; i32ArrayIndex++)
                         {
-                            Optoscript.WriteLine("{0}[{1}] = {2};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].objData.f32ary[i32ArrayIndex].ToString("e8", objNumberFormatInfoReal));
+                            swScriptFile.WriteLine("{0}[{1}] = {2};", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), objManifest.dictManifest[i32ManifestIndex].objData.f32ary[i32ArrayIndex].ToString("e8", objNumberFormatInfoReal));
                         }
 
                         break;
@@ -1033,20 +1033,20 @@ namespace Jalvinix22ArchivePacControllerTags
                             if (IsByteArrayPrintableJalvinixScript(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[i32ArrayIndex]))
                             {
                                 string stemp = objAsciiEnc.GetString(objManifest.dictManifest[i32ManifestIndex].objData.byary2dString[i32ArrayIndex]);
-                                Optoscript.WriteLine("{0}[{1}] = \"{2}\";", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), stemp);
+                                swScriptFile.WriteLine("{0}[{1}] = \"{2}\";", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex.ToString(objNumberFormatInfoReal), stemp);
                             }
                             else
                             {
-                                Optoscript.WriteLine("// string table {0} element {1} is binary and is not printed", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex);
+                                swScriptFile.WriteLine("// string table {0} element {1} is binary and is not printed", StripTagPrefix(objManifest.dictManifest[i32ManifestIndex].sTag), i32ArrayIndex);
                             }
                         }
                         break;
                 }
             }
 
-            Optoscript.Flush();
-            Optoscript.Close();
-            Optoscript.Dispose();
+            swScriptFile.Flush();
+            swScriptFile.Close();
+            swScriptFile.Dispose();
 
             return ResultTypes.Success;
         }
@@ -1218,7 +1218,7 @@ namespace Jalvinix22ArchivePacControllerTags
                 objFileStream = new FileStream(sFile, FileMode.Open);
                 if (sPassword != null)
                 {
-                    CryptoStream osTemp = null;
+                    CryptoStream objCryptoStream = null;
 
                     Rfc2898DeriveBytes rfc2898Key = null;
                     Aes aesKeyHolder = null;
@@ -1230,8 +1230,8 @@ namespace Jalvinix22ArchivePacControllerTags
                     
                     try
                     {
-                        osTemp = new CryptoStream(objFileStream, aesKeyHolder.CreateDecryptor(), CryptoStreamMode.Read);
-                        osTemp.CopyTo(objMemoryStream);
+                        objCryptoStream = new CryptoStream(objFileStream, aesKeyHolder.CreateDecryptor(), CryptoStreamMode.Read);
+                        objCryptoStream.CopyTo(objMemoryStream);
                     } catch
                     {
                         objFileStream.Close(); // releases the file
@@ -1247,7 +1247,7 @@ namespace Jalvinix22ArchivePacControllerTags
                     }
 
                     objMemoryStream.Position = 0;
-                    osTemp.Close();
+                    objCryptoStream.Close();
                     aesKeyHolder.Clear(); // prevents snooping in memory, but 'all bets are off' if there is open access to the local machine
                     rfc2898Key.Dispose();
 
@@ -2372,20 +2372,20 @@ namespace Jalvinix22ArchivePacControllerTags
 
         internal bool ConvertBinHexStringToByteArray(string s, out byte[] byary)
         {
-            int NumberChars = s.Length / 2;
-            byary = new byte[NumberChars];
+            int i32NumberOfBytes = s.Length / 2;
+            byary = new byte[i32NumberOfBytes];
             if (s.Length % 2 != 0)
             {
                 return false;
             }
 
-            for (int i = 0; i < NumberChars; i++)
+            for (int i = 0; i < i32NumberOfBytes; i++)
             {
-                string byteValue = s.Substring(i * 2, 2);
+                string sByteValue = s.Substring(i * 2, 2);
 
                 try
                 {
-                    byary[i] = Convert.ToByte(byteValue, 16);
+                    byary[i] = Convert.ToByte(sByteValue, 16);
                 }
                 catch
                 {
